@@ -1,0 +1,17 @@
+/*
+ * Declares an empty Unity bootstrapper that adds nothing to UnityBootstrapper.
+ */
+using Prism.Modularity;
+using Prism.Unity;
+
+
+namespace Thorlabs.PDXC.Plugin.Plugin
+{
+    class PluginBootstrapper : UnityBootstrapper
+    {
+        public PluginBootstrapper()
+        {
+        }
+
+    }
+}
