@@ -12,6 +12,7 @@ using Prism.Modularity;
 using Prism.Mvvm;
 using Prism.Regions;
 
+using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Common;
 using Thorlabs.PDXC.Plugin.Event;

@@ -29,6 +29,10 @@ namespace Thorlabs.PDXC.Shell.Localization
         {
             serviceInstance = service;
         }
+
+        public LocalizationShell()
+        {
+        }
     }
 
     /// <summary>

@@ -166,21 +166,19 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         {
             get
             {
-                // Home-all is shown only for the listed stage types and only when more than one
-                // device is connected.
-                return ((SyncDevicesInfo.MainStageType == Plugin.Model.StageType.MLJ050) || 
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.MLJ150) || 
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.MLJ200) || 
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.MLJ400) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PRM1_Z8) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_150) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_300) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_420) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_150_M) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_450) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_300_M) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_420_M) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.Q254_060_450_M)) && MultiTag;
+                // Home-all is shown only for the PD, PDR and PDX stage types listed, and only when
+                // more than one device is connected.
+                return ((SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD1) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD2) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD3) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX1) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX2) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX3) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX4) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDXZ1) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1A) ||
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1B)) && MultiTag;
             }
         }
 

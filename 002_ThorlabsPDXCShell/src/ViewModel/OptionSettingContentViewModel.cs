@@ -694,8 +694,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 Content = tb,
                 Header = "PDXC",
                 Owner = System.Windows.Application.Current.MainWindow,
-                OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Ok),
-                CancelButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Cancel),
+                OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK),
+                CancelButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Cancel),
                 Closed = (object sender, WindowClosedEventArgs args) =>
                 {
                     if (args.DialogResult.GetValueOrDefault())
@@ -731,7 +731,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.RestoreFail),
                         Header = "PDXC",
                         Owner = System.Windows.Application.Current.MainWindow,
-                        OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Ok),
+                        OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK),
                     });
                     return;
                 }
@@ -741,7 +741,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.RestoreSucess),
                     Header = "PDXC",
                     Owner = System.Windows.Application.Current.MainWindow,
-                    OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Ok),
+                    OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK),
                 });
 
                 // Rebuilt only after a successful restore, so bindings re-read the selected
@@ -1250,7 +1250,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SetFail),
                     Header = "PDXC",
                     Owner = System.Windows.Application.Current.MainWindow,
-                    OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Ok),
+                    OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK),
                 });
                 return false;
             }
@@ -1311,7 +1311,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         Content = showMessageTextBlock,
                         Header = "PDXC",
                         Owner = System.Windows.Application.Current.MainWindow,
-                        OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.Confirm_Ok),
+                        OkButtonContent = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.OK),
                     });
                 }
 
