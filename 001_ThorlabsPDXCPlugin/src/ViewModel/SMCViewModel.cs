@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Services;
+using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Plugin.Plugin;
 using Thorlabs.PDXC.Shared.Messages;

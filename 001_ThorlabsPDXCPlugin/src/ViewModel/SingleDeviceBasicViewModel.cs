@@ -149,6 +149,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             get { return StageType == StageType.PDXG1 || StageType == StageType.PDXG2 || StageType == StageType.PDXG3; }
         }
 
+        public bool IsPDXG1
+        {
+            get { return StageType == StageType.PDXG1; }
+        }
+
         public bool IsOpenLoop
         {
             get
