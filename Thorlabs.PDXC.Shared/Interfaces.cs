@@ -1,0 +1,129 @@
+using System;
+using System.Threading;
+using Prism.Events;
+using Thorlabs.PluginInterfaces;
+
+namespace Thorlabs.PDXC.Shared.Interfaces
+{
+    /// <summary>
+    /// The payload every device-wide event carries.
+    /// </summary>
+    public interface IBaseModel
+    {
+    }
+
+    public interface IPluginEntry
+    {
+        DeviceInfo[] GetAvailableDevices();
+    }
+}
+
+namespace Thorlabs.PDXC.Shared.Model
+{
+    public class BaseDeviceModel : Interfaces.IBaseModel
+    {
+        public int Index { get; set; }
+    }
+}
+
+namespace Thorlabs.PDXC.Shared.Common
+{
+    /// <summary>
+    /// A listed device as the shell shows it: its info, friendly name, state and plugin.
+    /// </summary>
+    public class DeviceDetail : DeviceInfo, Interfaces.IBaseModel
+    {
+        private DevicePlugin plugin;
+
+        public DeviceDetail(DeviceInfo info)
+        {
+            SerialNumber = info.SerialNumber;
+            Product = info.Product;
+            Manufactory = info.Manufactory;
+            Port = info.Port;
+            CreatePlugin = info.CreatePlugin;
+        }
+
+        public string FriendlyName { get; set; }
+
+        public bool IsConnected { get; set; }
+
+        public string Description => $"{Product} {SerialNumber}";
+
+        /// <summary>
+        /// The plugin is created on first use and kept.
+        /// </summary>
+        public DevicePlugin Plugin => plugin ?? (plugin = CreatePlugin?.Invoke());
+
+        public DeviceDetail Clone()
+        {
+            var copy = (DeviceDetail)MemberwiseClone();
+            return copy;
+        }
+    }
+}
+
+namespace Thorlabs.PDXC.Shared.PollingService
+{
+    public class PollingExecuteEventArgs : EventArgs
+    {
+        public long Count { get; set; }
+    }
+
+    /// <summary>
+    /// Raises PollingExecuteEvent at a fixed interval on a pool thread until stopped.
+    /// </summary>
+    public class PollingService
+    {
+        private readonly Timer timer;
+        private long count;
+        private volatile bool paused;
+
+        public PollingService(int intervalMilliseconds = 200)
+        {
+            Interval = intervalMilliseconds;
+            timer = new Timer(Tick);
+        }
+
+        public int Interval { get; }
+
+        public event EventHandler<PollingExecuteEventArgs> PollingExecuteEvent;
+
+        public void Start()
+        {
+            paused = false;
+            timer.Change(Interval, Interval);
+        }
+
+        public void Stop()
+        {
+            timer.Change(Timeout.Infinite, Timeout.Infinite);
+        }
+
+        public void Pause()
+        {
+            paused = true;
+        }
+
+        public void Resume()
+        {
+            paused = false;
+        }
+
+        private void Tick(object state)
+        {
+            if (paused || !Monitor.TryEnter(timer))
+            {
+                return;
+            }
+            try
+            {
+                PollingExecuteEvent?.Invoke(this, new PollingExecuteEventArgs { Count = ++count });
+            }
+            finally
+            {
+                Monitor.Exit(timer);
+            }
+        }
+    }
+}
