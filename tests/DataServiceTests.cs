@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Thorlabs.PDXC.Plugin.Enums;
+using Thorlabs.PDXC.Plugin.Model;
+using Xunit;
+
+namespace PDXC.Tests
+{
+    /// <summary>
+    /// PDXCDataService over the controller stand-in (stubs/PDXCNative); each test uses its own unit.
+    /// </summary>
+    public class DataServiceTests : IDisposable
+    {
+        private readonly PDXCDataService _service = new PDXCDataService();
+
+        public void Dispose()
+        {
+            _service.TryCloseDevice();
+        }
+
+        private string Serial(int unit)
+        {
+            return _service.GetPorts()[2 * unit];
+        }
+
+        [Fact]
+        public void ListsTheControllersAsSerialAndInfoPairs()
+        {
+            string list = "";
+            Assert.Equal(3, _service.List(ref list));
+            var ports = _service.GetPorts();
+            Assert.Equal(6, ports.Count);
+            Assert.Equal(list, string.Join(",", ports));
+            Assert.All(Enumerable.Range(0, 3), i => Assert.Contains("PDXC", ports[2 * i + 1].ToUpper()));
+            Assert.Equal("PDXC", ports[1].Split('&')[2]);
+        }
+
+        [Fact]
+        public void OpeningAnUnknownSerialFails()
+        {
+            Assert.True(_service.TryOpenDevice("00000000") < 0);
+            Assert.False(_service.IsConnected);
+            Assert.Equal(string.Empty, _service.GetSN(0));
+        }
+
+        [Fact]
+        public void MovesToTheTargetOnlyAfterHoming()
+        {
+            var serial = Serial(0);
+            Assert.True(_service.TryOpenDevice(serial) >= 0);
+            Assert.True(_service.IsConnected);
+            Assert.Equal(serial, _service.GetSN(0));
+            Assert.Equal("StandAlone", _service.Get_DaisyChainStatus());
+
+            Assert.Equal((int)DeviceErrorMessage.STAGENEEDHOME, _service.SetTargetPosition(1.5, 0));
+            Assert.Equal(DeviceErrorMessage.STAGENEEDHOME, _service.GetErrorMessage(0));
+            Assert.False(_service.GetCalibrationIsCompleted(0));
+
+            Assert.Equal(0, _service.SetPositionCalibration(1, 0));
+            Assert.True(WaitFor(() => _service.GetCalibrationIsCompleted(0)));
+            Assert.Equal(0, _service.SetTargetPosition(1.5, 0));
+            Assert.True(WaitFor(() => _service.GetCurrentPosition(out double p, 0) >= 0 && Math.Abs(p - 1.5) < 1e-9));
+            Assert.Equal(DeviceErrorMessage.NONE, _service.GetErrorMessage(0));
+        }
+
+        [Fact]
+        public void PidAndOpenLoopValuesReadBackAsWritten()
+        {
+            Assert.True(_service.TryOpenDevice(Serial(1)) >= 0);
+            Assert.Equal(0, _service.SetKpOfPidParameters(2.5, 0));
+            Assert.Equal(0, _service.SetKiOfPidParameters(0.25, 0));
+            Assert.Equal(0, _service.Set_KdOfPidParameters(0.125));
+            Assert.Equal(0, _service.Set_OpenLoopFrequency3(321));
+            Assert.Equal(0, _service.Set_OpenLoop(PDXCDataService.LoopMode.OpenLoop));
+
+            Assert.True(_service.GetDeviceInfo(out CurrentDevicePara info, 0) >= 0);
+            Assert.Equal(new[] { 2.5, 0.25, 0.125 }, new[] { info.KP, info.KI, info.KD });
+            Assert.Equal(1, info.LP);
+            Assert.Equal(321, info.Velocity);
+            Assert.Equal(2.5, _service.Get_KpOfPidParameters());
+            Assert.True(_service.Get_OpenLoopFrequency3(out int frequency, 0) >= 0);
+            Assert.Equal(321, frequency);
+        }
+
+        private static bool WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed > TimeSpan.FromSeconds(10))
+                    return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+    }
+}
