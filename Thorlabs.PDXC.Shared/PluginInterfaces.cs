@@ -40,15 +40,15 @@ namespace Thorlabs.PluginInterfaces
     /// </summary>
     public abstract class DeviceSDK
     {
-        public abstract string[] GetActions();
+        public abstract string GetActions();
 
-        public abstract int InvokeQueryAction(string actionName, out double paramValue);
+        public abstract void InvokeQueryAction(string actionName, out double paramValue);
 
-        public abstract int InvokeQueryAction(string actionName, out string paramValue);
+        public abstract void InvokeQueryAction(string actionName, out string paramValue);
 
-        public abstract int InvokeNonQueryAction(string actionName, double paramValue);
+        public abstract void InvokeNonQueryAction(string actionName, double paramValue);
 
-        public abstract int InvokeNonQueryAction(string actionName, string paramValue);
+        public abstract void InvokeNonQueryAction(string actionName, string paramValue);
     }
 
     public interface IPluginUI

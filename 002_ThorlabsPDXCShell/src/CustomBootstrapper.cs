@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Windows;
 using Telerik.Windows.Controls;
-using Prism.Logging;
 using Prism.Unity;
 using Microsoft.Practices.Unity;
 using Thorlabs.PDXC.Shared.Localization;

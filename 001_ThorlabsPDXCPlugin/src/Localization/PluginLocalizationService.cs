@@ -1,5 +1,4 @@
 using Thorlabs.PDXC.Plugin.Plugin;
-using Thorlabs.PDXC.Shared.Log;
 using Thorlabs.PDXC.Shared.Localization;
 namespace Thorlabs.PDXC.Plugin.Localization
 {

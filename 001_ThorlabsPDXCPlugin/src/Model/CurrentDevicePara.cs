@@ -1,4 +1,3 @@
-using Thorlabs.PDXC.Shared.Enums;
 
 namespace Thorlabs.PDXC.Plugin.Model
 {

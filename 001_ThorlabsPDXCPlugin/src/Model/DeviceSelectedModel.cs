@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Interfaces;
 
 namespace Thorlabs.PDXC.Plugin.Model

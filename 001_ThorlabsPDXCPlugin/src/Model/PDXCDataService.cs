@@ -470,9 +470,3 @@ namespace Thorlabs.PDXC.Plugin.Model
         }
     }
 }
-
-// CurrentDevicePara (and other Model files) name this namespace in a using line, but nothing in
-// it yet; this declaration lets them compile until Thorlabs.PDXC.Shared declares it.
-namespace Thorlabs.PDXC.Shared.Enums
-{
-}

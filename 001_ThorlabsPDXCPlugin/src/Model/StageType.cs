@@ -6,6 +6,7 @@ namespace Thorlabs.PDXC.Plugin.Model
     /// </summary>
     public enum StageType
     {
+        Unknown = -1,
         PDX1 = 0,
         SMC = 1,
         PD2 = 2,
@@ -20,5 +21,7 @@ namespace Thorlabs.PDXC.Plugin.Model
         PDX1D = 11,
         PDX1DV = 12,
         PDXG1 = 13,
+        PDXG2 = 14,
+        PDXG3 = 15,
     }
 }

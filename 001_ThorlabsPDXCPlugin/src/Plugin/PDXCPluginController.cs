@@ -7,13 +7,10 @@ using System;
 using Thorlabs.PDXC.Plugin.ViewModel;
 using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Common;
-using Thorlabs.PDXC.Shared.Community.Mvvm;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Localization;
 using Thorlabs.PluginInterfaces;
 using Prism.Unity;
-using Thorlabs.PDXC.Shared.Enums;
-using Thorlabs.PDXC.Shared.Messages;
 using Prism.Events;
 using Thorlabs.PDXC.Plugin.Enums;
 using Thorlabs.PDXC.Plugin.Properties;
@@ -23,7 +20,6 @@ using Thorlabs.PDXC.Plugin.Model;
 using Thorlabs.PDXC.Plugin.View;
 using Thorlabs.PDXC.Shared.Model;
 using Thorlabs.PDXC.Shared.Helper;
-using Thorlabs.PDXC.Shared.UiMessageModule;
 
 namespace Thorlabs.PDXC.Plugin.Plugin
 {

@@ -4,17 +4,10 @@
  */
 using System.Windows;
 using Prism.Events;
-using Prism.Regions;
 using Prism.Unity;
 using Thorlabs.PDXC.Plugin.ViewModel;
-using Thorlabs.PDXC.Shared.DialogMessages;
-using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Interfaces;
-using Thorlabs.PDXC.Shared.Messages;
 using Thorlabs.PDXC.Shared.Model;
-using Thorlabs.PDXC.Shared.Regions;
-using Thorlabs.PDXC.Shared.Services;
-using Thorlabs.PDXC.Shared.UiMessageModule;
 using Thorlabs.PluginInterfaces;
 
 namespace Thorlabs.PDXC.Plugin.Plugin

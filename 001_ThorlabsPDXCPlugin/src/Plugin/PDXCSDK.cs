@@ -37,6 +37,9 @@ namespace Thorlabs.PDXC.Plugin.Plugin
                     case "Get_CurrentPosition":
                         returnValue = PDXCdataService.Get_CurrentPosition();
                         break;
+                    case "GetSpeedStageType":
+                        returnValue = PDXCdataService.GetSpeedStageType(0);
+                        break;
                     case "Get_OpenLoopFrequency3":
                         returnValue = PDXCdataService.Get_OpenLoopFrequency3();
                         break;

@@ -1,7 +1,6 @@
 /*
  * Declares an empty Unity bootstrapper that adds nothing to UnityBootstrapper.
  */
-using Prism.Modularity;
 using Prism.Unity;
 
 

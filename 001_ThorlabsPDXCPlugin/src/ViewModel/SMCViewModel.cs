@@ -10,25 +10,19 @@
 using System;
 using Thorlabs.PDXC.Plugin.Enums;
 using Thorlabs.PDXC.Plugin.Model;
-using Thorlabs.PDXC.Plugin.Services;
 using Prism.Commands;
 using Prism.Unity;
 using System.Threading.Tasks;
 using System.Windows;
 using Thorlabs.PDXC.Shared.Interfaces;
-using Thorlabs.PDXC.Shared.Services;
 using Thorlabs.PDXC.Shared;
-using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Plugin.Plugin;
-using Thorlabs.PDXC.Shared.Messages;
 using Thorlabs.PDXC.Plugin.Properties;
 using Telerik.Windows.Controls;
-using Thorlabs.PDXC.Plugin.Helper;
 using Newtonsoft.Json.Linq;
 using Thorlabs.PDXC.Shared.Model;
 using Thorlabs.PDXC.Shared.Helper;
 using System.Linq;
-using Thorlabs.PDXC.Shared.Common.Converter;
 using Newtonsoft.Json;
 
 namespace Thorlabs.PDXC.Plugin.ViewModel

@@ -16,7 +16,6 @@ using Thorlabs.PDXC.Plugin.Event;
 using Thorlabs.PDXC.Plugin.Localization;
 using Thorlabs.PDXC.Plugin.Model;
 using Thorlabs.PDXC.Shared;
-using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Helper;
 using Thorlabs.PDXC.Shared.Interfaces;
@@ -856,7 +855,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         private string _stageSN;
         private string _stageIN;
 
-        PluginLocalziationKey _ErrorMessage = PluginLocalziationKey.None;
+        PluginLocalziationKey _ErrorMessage = PluginLocalziationKey.Empty;
 
         public PDXCDataService _pdxcDataService;
         private int _MarkNo = 0;
@@ -935,7 +934,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         {
             PluginLocalziationKey em = DeviceErrorMessageHelper.GetErrorMessage(err);
             // A None mapping leaves the previous message in place.
-            if (em != PluginLocalziationKey.None)
+            if (em != PluginLocalziationKey.Empty)
             {
                 ErrorMessage = em;
             }
@@ -981,7 +980,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             }
 
             ErrorMessage = em;
-            if (ErrorMessage == PluginLocalziationKey.None)
+            if (ErrorMessage == PluginLocalziationKey.Empty)
                 return;
 
             // OUTOFRANGE updates the status text but never opens an alert.

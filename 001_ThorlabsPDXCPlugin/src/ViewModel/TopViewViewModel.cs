@@ -8,7 +8,6 @@ using Thorlabs.PDXC.Plugin.View;
 using Thorlabs.PDXC.Shared.Helper;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Localization;
-using Thorlabs.PDXC.Shared.UiMessageModule;
 
 namespace Thorlabs.PDXC.Plugin.ViewModel
 {

@@ -8,9 +8,7 @@ using Microsoft.Practices.ServiceLocation;
 
 using Prism.Commands;
 using Prism.Events;
-using Prism.Modularity;
 using Prism.Mvvm;
-using Prism.Regions;
 
 using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Interfaces;
