@@ -20,7 +20,6 @@ namespace Thorlabs.PDXC.Shared.Events
 
     public class PDXCDisConnectedEvent : PubSubEvent<IBaseModel> { }
 
-    public class SingleDeviceDisConnectedEvent : PubSubEvent<IBaseModel> { }
 
     public class AllDeviceHomeEvent : PubSubEvent<IBaseModel> { }
 
@@ -43,4 +42,9 @@ namespace Thorlabs.PDXC.Shared.Events
     public class UpdateJoystickStatusEvent : PubSubEvent<string> { }
 
     public class UpdateStatusEvent : PubSubEvent<string> { }
+}
+
+namespace Thorlabs.PDXC.Shared.Enums
+{
+    public class SingleDeviceDisConnectedEvent : PubSubEvent<IBaseModel> { }
 }

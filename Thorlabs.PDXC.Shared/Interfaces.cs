@@ -68,16 +68,27 @@ namespace Thorlabs.PDXC.Shared.PollingService
     public class PollingExecuteEventArgs : EventArgs
     {
         public long Count { get; set; }
+
+        /// <summary>
+        /// True when the tick comes after the service was stopped.
+        /// </summary>
+        public bool IsCanceled { get; set; }
+
+        /// <summary>
+        /// A handler's failure message; the service logs it.
+        /// </summary>
+        public string WarningMessage { get; set; }
     }
 
     /// <summary>
     /// Raises PollingExecuteEvent at a fixed interval on a pool thread until stopped.
     /// </summary>
-    public class PollingService
+    public class PollingService : IDisposable
     {
         private readonly Timer timer;
         private long count;
         private volatile bool paused;
+        private volatile bool stopped;
 
         public PollingService(int intervalMilliseconds = 200)
         {
@@ -92,11 +103,13 @@ namespace Thorlabs.PDXC.Shared.PollingService
         public void Start()
         {
             paused = false;
+            stopped = false;
             timer.Change(Interval, Interval);
         }
 
         public void Stop()
         {
+            stopped = true;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
@@ -118,12 +131,23 @@ namespace Thorlabs.PDXC.Shared.PollingService
             }
             try
             {
-                PollingExecuteEvent?.Invoke(this, new PollingExecuteEventArgs { Count = ++count });
+                var args = new PollingExecuteEventArgs { Count = ++count, IsCanceled = stopped };
+                PollingExecuteEvent?.Invoke(this, args);
+                if (args.WarningMessage != null)
+                {
+                    Helper.LogHelper.Error("Polling: " + args.WarningMessage);
+                }
             }
             finally
             {
                 Monitor.Exit(timer);
             }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            timer.Dispose();
         }
     }
 }

@@ -110,6 +110,11 @@ namespace Thorlabs.PDXC.Shared.Localization
             LanguageChanged?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// The same lookup in the form that names the key type.
+        /// </summary>
+        public string GetLocalizationString<T>(TKey key) => GetLocalizationString(key);
+
         public string GetLocalizationString(TKey key)
         {
             return strings.TryGetValue(key.ToString(), out string text) ? text : key.ToString();

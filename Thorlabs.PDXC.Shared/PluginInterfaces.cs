@@ -33,6 +33,16 @@ namespace Thorlabs.PluginInterfaces
         public abstract bool IsConnected();
 
         public abstract void SetLocalization(string lanId);
+
+        /// <summary>
+        /// Raised when the plugin loses its device without a Disconnect call.
+        /// </summary>
+        public event Action<string> DeviceDroppedEvent;
+
+        public void DeviceDropped(string serialNumber)
+        {
+            DeviceDroppedEvent?.Invoke(serialNumber);
+        }
     }
 
     /// <summary>

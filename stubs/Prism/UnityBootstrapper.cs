@@ -36,7 +36,10 @@ namespace Prism.Unity
             ViewModelLocationProvider.SetDefaultViewModelFactory(type => Container.Resolve(type));
         }
 
-        protected abstract DependencyObject CreateShell();
+        protected virtual DependencyObject CreateShell()
+        {
+            return null;
+        }
 
         protected virtual void InitializeShell()
         {

@@ -1,4 +1,5 @@
 
+using Thorlabs.PDXC.Shared.Enums;
 namespace Thorlabs.PDXC.Plugin.Model
 {
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Interfaces;
 
 namespace Thorlabs.PDXC.Plugin.Model

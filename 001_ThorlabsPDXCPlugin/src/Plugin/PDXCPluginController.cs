@@ -11,6 +11,7 @@ using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Localization;
 using Thorlabs.PluginInterfaces;
 using Prism.Unity;
+using Thorlabs.PDXC.Shared.Enums;
 using Prism.Events;
 using Thorlabs.PDXC.Plugin.Enums;
 using Thorlabs.PDXC.Plugin.Properties;

@@ -6,6 +6,7 @@ using System.Windows;
 using Prism.Events;
 using Prism.Unity;
 using Thorlabs.PDXC.Plugin.ViewModel;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Model;
 using Thorlabs.PluginInterfaces;

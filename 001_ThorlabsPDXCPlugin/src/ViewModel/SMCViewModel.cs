@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Plugin.Plugin;
 using Thorlabs.PDXC.Plugin.Properties;
 using Telerik.Windows.Controls;

@@ -16,6 +16,7 @@ using Thorlabs.PDXC.Plugin.Event;
 using Thorlabs.PDXC.Plugin.Localization;
 using Thorlabs.PDXC.Plugin.Model;
 using Thorlabs.PDXC.Shared;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Helper;
 using Thorlabs.PDXC.Shared.Interfaces;

@@ -15,6 +15,7 @@ using Prism.Events;
 using Telerik.Windows.Controls;
 using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Common;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Localization;

@@ -23,6 +23,7 @@ using Telerik.Windows.Controls;
 using Thorlabs.PDXC.Plugin;
 using Thorlabs.PDXC.Plugin.Localization;
 using Thorlabs.PDXC.Plugin.Model;
+using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Helper;
 using Thorlabs.PDXC.Shared.Interfaces;
