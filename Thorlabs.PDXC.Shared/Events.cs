@@ -48,3 +48,8 @@ namespace Thorlabs.PDXC.Shared.Enums
 {
     public class SingleDeviceDisConnectedEvent : PubSubEvent<IBaseModel> { }
 }
+
+namespace Thorlabs.PDXC.Shared.Event
+{
+    public class MainOfflineEvent : PubSubEvent<IBaseModel> { }
+}

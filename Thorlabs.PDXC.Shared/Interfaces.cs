@@ -55,6 +55,14 @@ namespace Thorlabs.PDXC.Shared.Common
         /// </summary>
         public DevicePlugin Plugin => plugin ?? (plugin = CreatePlugin?.Invoke());
 
+        /// <summary>
+        /// Asks the plugin's SDK for a named value.
+        /// </summary>
+        public void InvokeQueryAction(string actionName, out string paramValue)
+        {
+            Plugin.GetDeviceSDK().InvokeQueryAction(actionName, out paramValue);
+        }
+
         public DeviceDetail Clone()
         {
             var copy = (DeviceDetail)MemberwiseClone();

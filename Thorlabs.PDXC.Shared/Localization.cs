@@ -45,7 +45,7 @@ namespace Thorlabs.PDXC.Shared.Localization
             ? Directory.GetDirectories(LanguageDirectory).Select(Path.GetFileName).OrderBy(l => l).ToList()
             : new List<string>();
 
-        public string CurrentLanguage { get; private set; } = "en-US";
+        public string CurrentLanguage { get; private set; } = "English";
 
         public void AddListener(ILocalizationService service)
         {
@@ -117,7 +117,15 @@ namespace Thorlabs.PDXC.Shared.Localization
 
         public string GetLocalizationString(TKey key)
         {
-            return strings.TryGetValue(key.ToString(), out string text) ? text : key.ToString();
+            return GetLocalizationString(key.ToString());
+        }
+
+        /// <summary>
+        /// Looks a text up by its key's name.
+        /// </summary>
+        public string GetLocalizationString(string key)
+        {
+            return strings.TryGetValue(key, out string text) ? text : key;
         }
     }
 

@@ -66,11 +66,11 @@ namespace Thorlabs.PDXC.Shared.Common
 
         public static bool IsButtonTextDisplay { get; private set; } = true;
 
-        public static double RibbonHeight { get; private set; } = 120;
+        public static int RibbonHeight { get; private set; } = 120;
 
-        public static double RibbonButtonSize { get; private set; } = 64;
+        public static int RibbonButtonSize { get; private set; } = 64;
 
-        public static double RibbonIconSize { get; private set; } = 32;
+        public static int RibbonIconSize { get; private set; } = 32;
 
         public static bool IsMaterialTheme()
         {

@@ -9,8 +9,6 @@ namespace Thorlabs.PDXC.Plugin.Event
 
     public class PollingBroadcastEvent : PubSubEvent<PollingExecuteEventArgs> { }
 
-    public class MainOfflineEvent : PubSubEvent<IBaseModel> { }
-
     public class UpdateSyncEnableStateArgs { }
 
     public class UpdateSyncEnableState : PubSubEvent<UpdateSyncEnableStateArgs> { }

@@ -248,6 +248,8 @@ namespace Thorlabs.PDXC.Plugin.Localization
         LoadProfileSucceeded,
         LoadProfileFailed,
 
-        InconsistentStageTypeLoadError
+        InconsistentStageTypeLoadError,
+
+        Message_FwFirst
 	}
 }

@@ -28,6 +28,8 @@ namespace Thorlabs.PDXC.Plugin.Model
 
         public static bool IsMainJogging { get; set; }
 
+        public static bool IsMainConnected { get; set; }
+
         public static string MainTriggerCmd { get; set; }
 
         public static TriggerMode MainTriggerMode { get; set; }

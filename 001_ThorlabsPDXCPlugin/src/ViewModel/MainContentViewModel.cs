@@ -14,6 +14,7 @@ using Thorlabs.PDXC.Plugin.Model;
 using Thorlabs.PDXC.Plugin.Plugin;
 using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Enums;
+using Thorlabs.PDXC.Shared.Event;
 using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Model;

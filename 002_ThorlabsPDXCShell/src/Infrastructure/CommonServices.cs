@@ -21,6 +21,7 @@ using System.IO;
 using System.Xml;
 using System.Runtime.Serialization;
 using Thorlabs.PDXC.Shell.Properties;
+using Thorlabs.PluginInterfaces;
 
 namespace Thorlabs.PDXC.Shell.Infrastructure
 {

@@ -153,12 +153,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         {
             get
             {
-                // Home-all is disabled for the three PRM1Z8 stage types, while disconnected, and
-                // when every connected device is disabled.
-                return (SyncDevicesInfo.MainStageType != Plugin.Model.StageType.T_PRM1Z8) &&
-                    (SyncDevicesInfo.MainStageType != Plugin.Model.StageType.T_PRM1Z8_A) &&
-                    (SyncDevicesInfo.MainStageType != Plugin.Model.StageType.T_PRM1Z8_M) &&
-                    _isConnected && !_allConnectedDeviceDisable;
+                // Home-all is disabled while disconnected and when every connected device is
+                // disabled.
+                return _isConnected && !_allConnectedDeviceDisable;
             }
         }
 
@@ -166,19 +163,15 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         {
             get
             {
-                // Home-all is shown only for the PD, PDR and PDX stage types listed, and only when
+                // Home-all is shown only for the PD and PDX stage types listed, and only when
                 // more than one device is connected.
-                return ((SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD1) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD2) ||
+                return ((SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD2) ||
                     (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PD3) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1) ||
                     (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX1) ||
                     (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX2) ||
                     (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX3) ||
                     (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDX4) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDXZ1) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1A) ||
-                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDR1B)) && MultiTag;
+                    (SyncDevicesInfo.MainStageType == Plugin.Model.StageType.PDXZ1)) && MultiTag;
             }
         }
 

@@ -484,7 +484,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             string strSN = _pdxcDataService.GetSN2(currentConnectDeviceIndex);
                             if (strSN.Contains("PDXR"))
                             {
-                                stagetype = StageType.PDXR;
+                                stagetype = StageType.PDXR1;
                             }
                             else if(strSN.Contains("PDXG3"))
                             {
@@ -536,7 +536,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             string strSN = _pdxcDataService.GetSN2(currentConnectDeviceIndex);
                             if (strSN.Contains("PD3"))
                             {
-                                stagetype = StageType.PD3A;
+                                stagetype = StageType.PD3;
                             }
                         }
 
@@ -546,7 +546,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         // called.
                         if (stagetype < 0 || stagetype != SyncDevicesInfo.MainStageType)
                         {
-                            var message = PluginLocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.ErrorDifferentType);
+                            var message = PluginLocalizationService.GetInstance().GetLocalizationString(PluginLocalziationKey.ErrorDifferentType);
                             currentDevice.IsSelected = false;
                             ChainStatus = message;
                             IsBusy = false;
@@ -561,7 +561,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         // controller.
                         if (SyncDevicesInfo.MainStageType == StageType.PDX1 || SyncDevicesInfo.MainStageType == StageType.PDX2
                             || SyncDevicesInfo.MainStageType == StageType.PDX3 || SyncDevicesInfo.MainStageType == StageType.PDX4
-                            || SyncDevicesInfo.MainStageType == StageType.PDXR || SyncDevicesInfo.MainStageType == StageType.PDXZ1
+                            || SyncDevicesInfo.MainStageType == StageType.PDXR1 || SyncDevicesInfo.MainStageType == StageType.PDXZ1
                             || SyncDevicesInfo.MainStageType == StageType.PDX1A || SyncDevicesInfo.MainStageType == StageType.PDX1AV || SyncDevicesInfo.MainStageType == StageType.PDX1D || SyncDevicesInfo.MainStageType == StageType.PDX1DV
                             || SyncDevicesInfo.MainStageType == StageType.PDXG1 || SyncDevicesInfo.MainStageType == StageType.PDXG2 || SyncDevicesInfo.MainStageType == StageType.PDXG3)
                         {
@@ -843,7 +843,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 SyncDevicesInfo.IsMainConnected = IsMainConnected;
                 IsMainTypePDX1 = SyncDevicesInfo.MainStageType == StageType.PDX1;
                 IsMainTypePDX2 = SyncDevicesInfo.MainStageType == StageType.PDX2;
-                IsMainTypePDXR = SyncDevicesInfo.MainStageType == StageType.PDXR;
+                IsMainTypePDXR = SyncDevicesInfo.MainStageType == StageType.PDXR1;
                 IsMainTypePDXZ1 = SyncDevicesInfo.MainStageType == StageType.PDXZ1;
                 IsMainTypePDX1A = SyncDevicesInfo.MainStageType == StageType.PDX1A;
                 IsMainTypePDX1AV = SyncDevicesInfo.MainStageType == StageType.PDX1AV;
@@ -858,8 +858,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // the Mode0 flag sets IsSingleMode, and both feed the joystick check in
             // UpdateJoystickStatus.
             var chainstatus = _pdxcDataService.GetDaisyChainStatus(0);
-            IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Mode1);
-            IsSingleMode = chainstatus.HasFlag(DaisyChainModeEnum.Mode0);
+            IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Main);
+            IsSingleMode = chainstatus.HasFlag(DaisyChainModeEnum.StandAlone);
             // The main slot is selected before the rebuild, so ConnectedDeviceParas contains
             // device 0 when GetDeviceValue reads values.
             Devices.FirstOrDefault(device => device.DeviceIndex == 0).IsSelected = true;
@@ -934,7 +934,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     device.Init();
                     if (SyncDevicesInfo.MainStageType == StageType.PDX1 || SyncDevicesInfo.MainStageType == StageType.PDX2 
                         || SyncDevicesInfo.MainStageType == StageType.PDX3 || SyncDevicesInfo.MainStageType == StageType.PDX4
-                        || SyncDevicesInfo.MainStageType == StageType.PDXR || SyncDevicesInfo.MainStageType == StageType.PDXZ1
+                        || SyncDevicesInfo.MainStageType == StageType.PDXR1 || SyncDevicesInfo.MainStageType == StageType.PDXZ1
                         || SyncDevicesInfo.MainStageType == StageType.PDX1A || SyncDevicesInfo.MainStageType == StageType.PDX1AV
                         || SyncDevicesInfo.MainStageType == StageType.PDX1D || SyncDevicesInfo.MainStageType == StageType.PDX1DV
                         || SyncDevicesInfo.MainStageType == StageType.PDXG1 || SyncDevicesInfo.MainStageType == StageType.PDXG2 || SyncDevicesInfo.MainStageType == StageType.PDXG3)
@@ -1141,7 +1141,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         if (_pdxcDataService.TryOpenDevice(inf.SN) >= 0)
                         {
                             bool isErrorOccurOnGetDaisyChainStatus = false;
-                            DaisyChainModeEnum currentDaisyChainStatus = DaisyChainModeEnum.Mode0;
+                            DaisyChainModeEnum currentDaisyChainStatus = DaisyChainModeEnum.StandAlone;
                             try
                             {
                                 currentDaisyChainStatus = _pdxcDataService.GetDaisyChainStatus(0);
@@ -1291,7 +1291,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             else
             {
                 InitDevicesForSelected();
-                DaisyChainModeEnum chainstatus = DaisyChainModeEnum.Mode0;
+                DaisyChainModeEnum chainstatus = DaisyChainModeEnum.StandAlone;
                 try
                 {
                     chainstatus = _pdxcDataService.GetDaisyChainStatus(0);
@@ -1315,8 +1315,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     });
                 }
 
-                IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Mode1);
-                IsSingleMode = chainstatus.HasFlag(DaisyChainModeEnum.Mode0);
+                IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Main);
+                IsSingleMode = chainstatus.HasFlag(DaisyChainModeEnum.StandAlone);
 
                 ConnectedDeviceParas.Clear();
                 // Filled from the checked slots of the shared DevicesCollection, which this line
@@ -1376,7 +1376,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             IsMainTypePDX2 = SyncDevicesInfo.MainStageType == StageType.PDX2;
             IsMainTypePDX3 = SyncDevicesInfo.MainStageType == StageType.PDX3;
             IsMainTypePDX4 = SyncDevicesInfo.MainStageType == StageType.PDX4;
-            IsMainTypePDXR = SyncDevicesInfo.MainStageType == StageType.PDXR;
+            IsMainTypePDXR = SyncDevicesInfo.MainStageType == StageType.PDXR1;
             IsMainTypePDXZ1 = SyncDevicesInfo.MainStageType == StageType.PDXZ1;
             IsMainTypePDX1A = SyncDevicesInfo.MainStageType == StageType.PDX1A;
             IsMainTypePDX1AV = SyncDevicesInfo.MainStageType == StageType.PDX1AV;
