@@ -27,5 +27,19 @@ namespace Thorlabs.PDXC.Shell.Localization
 		SettingsFailTip0,
 		SettingsFailTip1,
 		SettingsSuccessTip,
+
+		// Slot names, parsed from the options window's device names ("Secondary 2" → Secondary2).
+		Main,
+		Secondary1,
+		Secondary2,
+		Secondary3,
+		Secondary4,
+		Secondary5,
+		Secondary6,
+		Secondary7,
+		Secondary8,
+		Secondary9,
+		Secondary10,
+		Secondary11,
 	}
 }

@@ -66,6 +66,7 @@ namespace Thorlabs.PDXC.Shell.View
             });
 
             this.Loaded += MainWindow_Loaded;
+            this.Closed += (sender, e) => vm?.ClosingCommand.Execute(null);
         }
 
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)

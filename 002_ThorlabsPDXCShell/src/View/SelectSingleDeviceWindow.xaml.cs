@@ -72,6 +72,7 @@ namespace Thorlabs.PDXC.Shell.View
             if (this.Grid.SelectedItem != null)
             {
                 this.SerialNumber = (this.Grid.SelectedItem as DeviceDetail).SerialNumber;
+                (this.DataContext as SelectSingleDeviceWindowViewModel).ConfirmCommand.Execute(this.SerialNumber);
                 this.DialogResult = true;
                 this.Close();
             }
