@@ -56,7 +56,7 @@ namespace Thorlabs.PDXC.Plugin.Plugin
                 // Trailing NUL characters are trimmed from the service's list string and fragments
                 // starting with NUL are dropped. The rest is read as serial and product-info
                 // pairs.
-                var strArr = outpuString.TrimEnd('\0').Split(',').Where(item => !item.StartsWith("\0")).ToList();
+                var strArr = outpuString.TrimEnd('\0').Split(',').Where(item => !item.StartsWith("\0", StringComparison.Ordinal)).ToList();
                 if (strArr.Count > 1)
                 {
                     // Pairs are read two at a time and an odd trailing entry is skipped, so five
