@@ -84,6 +84,17 @@ namespace PDXC.Tests
             Assert.Equal(321, frequency);
         }
 
+        [Fact]
+        public void DaisyChainModeSavedAsItsBitIndexLoadsBackToTheSameMode()
+        {
+            Assert.True(_service.TryOpenDevice(Serial(2)) >= 0);
+            Assert.Equal(0, _service.SetDaisyChain(2));
+            var saved = (int)Math.Log((int)_service.GetDaisyChainStatus(0), 2);
+            Assert.Equal(0, _service.SetDaisyChain(saved));
+            Assert.Equal(DaisyChainModeEnum.Secondary1, _service.GetDaisyChainStatus(0));
+            Assert.Equal(0, _service.SetDaisyChain(0));
+        }
+
         private static bool WaitFor(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
