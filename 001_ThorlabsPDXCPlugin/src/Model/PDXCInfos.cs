@@ -34,7 +34,7 @@ namespace Thorlabs.PDXC.Plugin.Model
                     return;
                 }
                 var handler = DaisyChainChangeEvent;
-                if (handler == null || handler(((DaisyChainModeEnum)(1 << value)).ToString(), SN))
+                if (handler == null || handler(ModeName(value), SN))
                 {
                     _selectedModeItem = value;
                 }
@@ -45,8 +45,10 @@ namespace Thorlabs.PDXC.Plugin.Model
 
         public string SelectedMode
         {
-            get => ((DaisyChainModeEnum)(1 << SelectedModeItem)).ToString();
+            get => ModeName(SelectedModeItem);
             set => SelectedModeItem = (int)Math.Log((int)(DaisyChainModeEnum)Enum.Parse(typeof(DaisyChainModeEnum), value), 2);
         }
+
+        private static string ModeName(int modeItem) => ((DaisyChainModeEnum)(1 << modeItem)).ToString();
     }
 }
