@@ -63,6 +63,7 @@ namespace Thorlabs.PDXC.Shell.View
                 return;
             }
             this.SerialNumber = (this.Grid.SelectedItem as DeviceDetail).SerialNumber;
+            (this.DataContext as SelectSingleDeviceWindowViewModel).ConfirmCommand.Execute(this.SerialNumber);
             this.DialogResult = true;
             this.Close();
         }
