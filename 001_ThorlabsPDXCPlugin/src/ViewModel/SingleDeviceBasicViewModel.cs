@@ -934,7 +934,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         protected void UpdateStatusBar(DeviceErrorMessage err)
         {
             PluginLocalziationKey em = DeviceErrorMessageHelper.GetErrorMessage(err);
-            // A None mapping leaves the previous message in place.
+            // An Empty mapping leaves the previous message in place.
             if (em != PluginLocalziationKey.Empty)
             {
                 ErrorMessage = em;
