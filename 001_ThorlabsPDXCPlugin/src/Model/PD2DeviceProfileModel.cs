@@ -1,5 +1,5 @@
-
 using Thorlabs.PDXC.Shared.Enums;
+
 namespace Thorlabs.PDXC.Plugin.Model
 {
     /// <summary>
