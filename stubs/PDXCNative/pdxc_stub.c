@@ -1,8 +1,9 @@
 /*
  * Stand-in for the PDXC piezo controller and its native library PDXC_COMMAND_LIB_win32.dll, built
  * as libPDXC_COMMAND_LIB_win32.so (build.sh) and reached under Mono through the dllmap in
- * Thorlabs.PDXC.Plugin.dll.config. It exports the functions PDXCCommandProvider imports, cdecl,
- * and keeps the state of a few listed controllers in memory, so reads return what writes set.
+ * Thorlabs.PDXC.Plugin.dll.config. It exports, cdecl, those of PDXCCommandProvider's imports that
+ * the plugin calls, and keeps the state of a few listed controllers in memory, so reads return
+ * what writes set.
  *
  * Handles are the listed controllers' numbers. Index (secondary) 0 is the opened controller; index
  * n > 0 is the controller whose chain role is Secondary n, reached through a controller whose role
@@ -23,9 +24,9 @@ typedef struct {
     const char *sn, *info, *sn2, *fv;
     int stage;                  /* StageType: 0 PDX1, 1 SMC, 2 PD2 */
     int open, chain;            /* chain: 0 stand-alone, 1 main, n + 1 secondary n; status 1 << chain */
-    int calibrated, homing, loop, disabled, saved, err, speed, accel, amd, init, io;
-    int freq[3], jog[3], fwd, back, joy[4][2], joys;
-    double pos, target, kp, ki, kd, ain[2], aout[2], lim[2], volt, t;
+    int calibrated, homing, loop, disabled, err, speed, amd, init;
+    int freq[3], jog[3], fwd, back;
+    double pos, target, kp, ki, kd, ain[2], aout[2], lim[2], t;
     char etm[64], trig[3][64]; /* current trigger mode; analog, fixed-step, fixed-position settings */
 } unit;
 
@@ -48,7 +49,7 @@ static double now(void)
 /* Power-on settings; Set_AllStore with value 0 restores them. */
 static void defaults(unit *u)
 {
-    u->loop = u->disabled = u->amd = u->init = u->io = u->accel = u->joys = 0;
+    u->loop = u->disabled = u->amd = u->init = 0;
     u->speed = 10;
     u->kp = 1, u->ki = u->kd = 0;
     u->ain[0] = u->aout[0] = 1, u->ain[1] = u->aout[1] = 0;
@@ -118,7 +119,7 @@ static int move(unit *u, double target)
 #define GETTER(name, type, expr) \
     int name(int hdl, int secondary, type *value) { UNIT; *value = (expr); return 0; }
 #define SETTER(name, type, field) \
-    int name(int hdl, int secondary, type value) { UNIT; u->field = value; u->saved = 0; return 0; }
+    int name(int hdl, int secondary, type value) { UNIT; u->field = value; return 0; }
 #define TEXT(name, ...) \
     int name(int hdl, int secondary, char *value) { UNIT; snprintf(value, REPLY, __VA_ARGS__); return 0; }
 
@@ -141,14 +142,6 @@ int Open(const char *sn, int nBaud, int timeout)
     return -1;
 }
 
-int IsOpen(const char *serialNo)
-{
-    for (int i = 0; i < COUNT; i++)
-        if (!strcmp(units[i].sn, serialNo))
-            return units[i].open;
-    return 0;
-}
-
 int Close(int hdl)
 {
     if (!find(hdl, 0))
@@ -157,78 +150,41 @@ int Close(int hdl)
     return 0;
 }
 
-int SetTimeout(int hdl, int time) { return find(hdl, 0) ? 0 : -1; }
-int Purge(int hdl, int flag) { return find(hdl, 0) ? 0 : -1; }
-int Read(int hdl, char *b, int limit) { return find(hdl, 0) ? 0 : -1; } /* nothing is pending */
-
-int SetXAxisVoltage(int hdl, double voltage)
-{
-    unit *u = find(hdl, 0);
-    return u ? (u->volt = voltage, 0) : -1;
-}
-
-int GetXAxisVoltage(int hdl, double *voltage)
-{
-    unit *u = find(hdl, 0);
-    return u ? (*voltage = u->volt, 0) : -1;
-}
-
 GETTER(Get_KpOfPidParameters, double, u->kp)
 GETTER(Get_KiOfPidparameters, double, u->ki)
 GETTER(Get_KdOfPidparameters, double, u->kd)
-GETTER(Get_IoTrigger, int, u->io)
-GETTER(Get_CurrentSpeed, int, u->pos != u->target ? u->speed : 0)
-GETTER(Get_OpenLoopFrequency, int, u->freq[0])
 GETTER(Get_OpenLoopFrequency3, int, u->freq[2])
 GETTER(Get_ForwardAmplitude, int, u->fwd)
 GETTER(Get_BackwardAmplitude, int, u->back)
 GETTER(Get_OpenLoopJogSize3, int, u->jog[2])
-GETTER(Get_Accelerator, int, u->accel)
-GETTER(Get_LoopStatus, int, u->loop)
 GETTER(Get_ErrorMessage, int, u->err)
 GETTER(Get_CurrentPosition, double, u->pos)
 GETTER(Get_TargetTriggerPosition, double, u->target)
 GETTER(Get_Disabled, int, u->disabled)
 GETTER(Get_SpeedStageType, int, u->stage)
-GETTER(Get_AbnormalMoveDetect, int, u->amd)
 GETTER(Get_AnalogInputGain, double, u->ain[0])
 GETTER(Get_AnalogInputOffSet, double, u->ain[1])
 GETTER(Get_AnalogOutGain, double, u->aout[0])
 GETTER(Get_AnalogOutOffSet, double, u->aout[1])
-GETTER(Get_JoystickStatus, int, u->joys)
+GETTER(Get_JoystickStatus, int, 0)
 GETTER(Get_InitPosition, int, u->init)
-GETTER(Get_PositionOutputOfStepPulse, double, u->pos)
-GETTER(Get_VoltageOutputOfStepPulse, double, u->volt)
 
-TEXT(Get_Commands, "POS,SPR,MOVF,MOVB,ING,INO,ETM")
 /* error, ch1 frequency, ch1 jog size, ch2 frequency, ch2 jog size, position, speed, loop (1 open),
    calibrated, kp, ki, kd, abnormal move detect, ch3 frequency, ch3 jog size */
 TEXT(Get_CurrentStatus, "%d,%d,%d,%d,%d,%g,%d,%d,%d,%g,%g,%g,%d,%d,%d", u->err, u->freq[0], u->jog[0],
      u->freq[1], u->jog[1], u->pos, u->speed, u->loop, u->calibrated, u->kp, u->ki, u->kd, u->amd,
      u->freq[2], u->jog[2])
-TEXT(Get_ID, "PDXC,%s", u->sn)
 TEXT(Get_SN, "%s", u->sn)
 TEXT(Get_SN2, "%s", u->sn2)
 TEXT(Get_FV, "%s", u->fv)
 TEXT(Get_CalibrationIsCompleted, "%d", u->calibrated)
 TEXT(Get_DaisyChainStatus, "%d", 1 << u->chain)
-TEXT(Get_UserDataIsSaved, "%d", u->saved)
-TEXT(Get_AnalogInDistanceVoltage, "%g,%g", u->ain[0], u->ain[1])
-TEXT(Get_AnalogOutDistanceVoltage, "%g,%g", u->aout[0], u->aout[1])
 TEXT(Get_AllParametersInExternalTrigger, "%s,%s,%s", u->trig[0], u->trig[1], u->trig[2])
 TEXT(Get_CurrentStatusInExternalTrigger, "%s", u->etm)
 TEXT(Get_PositionLimit, "LM:1[%g,%g]", u->lim[0], u->lim[1])
 
-int Get_JoystickConfig(int hdl, int secondary, char *value)
-{
-    int n = 1;
-    UNIT;
-    strcpy(value, "[");
-    for (int i = 0; i < u->joys; i++)
-        n += snprintf(value + n, REPLY - n, "%s%d,%d", i ? " " : "", u->joy[i][0], u->joy[i][1]);
-    strcat(value, "]");
-    return 0;
-}
+/* No joystick is attached to the stand-in's controllers: no knobs, an empty knob map. */
+TEXT(Get_JoystickConfig, "[]")
 
 SETTER(Set_TargetSpeed, int, speed)
 SETTER(Set_OpenLoopFrequency, int, freq[0])
@@ -239,10 +195,8 @@ SETTER(Set_OpenLoopJogSize2, int, jog[1])
 SETTER(Set_OpenLoopJogSize3, int, jog[2])
 SETTER(Set_ForwardAmplitude, int, fwd)
 SETTER(Set_BackwardAmplitude, int, back)
-SETTER(Set_IoTrigger, int, io)
 SETTER(Set_AbnormalMoveDetect, int, amd)
 SETTER(Set_Loop, int, loop)
-SETTER(Set_Accelerator, double, accel)
 SETTER(Set_KpOfPidParameters, double, kp)
 SETTER(Set_KiOfPidParameters, double, ki)
 SETTER(Set_KdOfPidParameters, double, kd)
@@ -302,11 +256,10 @@ int Set_OpenLoopMoveBack(int hdl, int secondary, int value, int value2) { return
 int Set_AllCustomerData(int hdl, int secondary, int value)
 {
     UNIT;
-    u->saved = value != 0;
     return 0;
 }
 
-/* indexs lists chain indexes, e.g. "0,1,3"; value 1 stores, 0 restores the power-on settings. */
+/* indexs lists chain indexes, e.g. "0,1,3"; a store with value 0 restores the power-on settings. */
 static int each(int hdl, const char *indexs, int store, int value)
 {
     int result = 0;
@@ -316,10 +269,8 @@ static int each(int hdl, const char *indexs, int store, int value)
             result = -1;
         else if (!store)
             Set_PositionCalibration(hdl, atoi(p), 1);
-        else if (value)
-            u->saved = 1;
-        else
-            defaults(u), u->saved = 1;
+        else if (!value)
+            defaults(u);
     }
     return result;
 }
@@ -348,20 +299,6 @@ int Set_PositionLimit(int hdl, int secondary, double value, double value2)
     if (value > value2)
         return refuse(u, OUTOFRANGE);
     u->lim[0] = value, u->lim[1] = value2;
-    return 0;
-}
-
-/* Gives joystick knob value2 to chain position value (1 is the main). */
-int Set_JoystickConfig(int hdl, int secondary, int value, int value2)
-{
-    int i = 0;
-    UNIT;
-    while (i < u->joys && u->joy[i][0] != value)
-        i++;
-    if (i == 4)
-        return refuse(u, OUTOFRANGE);
-    u->joy[i][0] = value, u->joy[i][1] = value2;
-    u->joys += i == u->joys;
     return 0;
 }
 
@@ -399,27 +336,4 @@ int Set(int hdl, const char *b, int size)
             result = r;
     }
     return result;
-}
-
-int Write(int hdl, const char *b, int size)
-{
-    int r = Set(hdl, b, size);
-    return r < 0 ? r : size;
-}
-
-/* Queries "Mn:CMD?" / "Sn:CMD?" for POS, ING, INO and ETM; the reply goes to b. */
-int Get(int hdl, const char *str, char *b)
-{
-    char cmd[8];
-    int secondary;
-    if (sscanf(str, "%*[MS]%d:%7[A-Z]?", &secondary, cmd) != 2)
-        return -1;
-    UNIT;
-    if (!strcmp(cmd, "POS"))
-        return snprintf(b, REPLY, "%g", u->pos), 0;
-    if (!strcmp(cmd, "ING") || !strcmp(cmd, "INO"))
-        return snprintf(b, REPLY, "%g", u->ain[cmd[2] == 'O']), 0;
-    if (!strcmp(cmd, "ETM"))
-        return snprintf(b, REPLY, "%s", u->etm), 0;
-    return refuse(u, NOTDEFINED);
 }

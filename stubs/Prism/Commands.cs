@@ -34,9 +34,5 @@ namespace Prism.Commands
             : base(_ => executeMethod(), canExecuteMethod == null ? (Func<object, bool>)null : _ => canExecuteMethod())
         {
         }
-
-        public void Execute() => Execute(null);
-
-        public bool CanExecute() => CanExecute(null);
     }
 }

@@ -14,12 +14,7 @@ namespace Prism.Events
     {
     }
 
-    public interface IEventAggregator
-    {
-        TEventType GetEvent<TEventType>() where TEventType : EventBase, new();
-    }
-
-    public class EventAggregator : IEventAggregator
+    public class EventAggregator
     {
         private readonly Dictionary<Type, EventBase> events = new Dictionary<Type, EventBase>();
         private readonly SynchronizationContext uiContext = SynchronizationContext.Current;
@@ -40,35 +35,29 @@ namespace Prism.Events
 
     public abstract class EventBase
     {
-        private readonly List<Tuple<SubscriptionToken, Delegate, ThreadOption>> subscriptions = new List<Tuple<SubscriptionToken, Delegate, ThreadOption>>();
+        private readonly List<Tuple<Delegate, ThreadOption>> subscriptions = new List<Tuple<Delegate, ThreadOption>>();
 
         public SynchronizationContext SynchronizationContext { get; set; }
 
         protected SubscriptionToken InternalSubscribe(Delegate action, ThreadOption threadOption)
         {
-            var token = new SubscriptionToken();
-            lock (subscriptions) subscriptions.Add(Tuple.Create(token, action, threadOption));
-            return token;
+            lock (subscriptions) subscriptions.Add(Tuple.Create(action, threadOption));
+            return new SubscriptionToken();
         }
 
         protected void InternalUnsubscribe(Delegate action)
         {
-            lock (subscriptions) subscriptions.RemoveAll(s => Equals(s.Item2, action));
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (subscriptions) subscriptions.RemoveAll(s => s.Item1 == token);
+            lock (subscriptions) subscriptions.RemoveAll(s => Equals(s.Item1, action));
         }
 
         protected void InternalPublish(params object[] arguments)
         {
-            List<Tuple<SubscriptionToken, Delegate, ThreadOption>> current;
+            List<Tuple<Delegate, ThreadOption>> current;
             lock (subscriptions) current = subscriptions.ToList();
             foreach (var subscription in current)
             {
-                Delegate action = subscription.Item2;
-                switch (subscription.Item3)
+                Delegate action = subscription.Item1;
+                switch (subscription.Item2)
                 {
                     case ThreadOption.UIThread when SynchronizationContext != null && SynchronizationContext.Current != SynchronizationContext:
                         SynchronizationContext.Post(_ => action.DynamicInvoke(arguments), null);
@@ -82,16 +71,6 @@ namespace Prism.Events
                 }
             }
         }
-    }
-
-    public class PubSubEvent : EventBase
-    {
-        public SubscriptionToken Subscribe(Action action, ThreadOption threadOption = ThreadOption.PublisherThread, bool keepSubscriberReferenceAlive = false)
-            => InternalSubscribe(action, threadOption);
-
-        public void Unsubscribe(Action action) => InternalUnsubscribe(action);
-
-        public void Publish() => InternalPublish();
     }
 
     public class PubSubEvent<TPayload> : EventBase

@@ -25,11 +25,6 @@ namespace Prism.Mvvm
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
-
-        protected void RaisePropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            OnPropertyChanged(propertyName);
-        }
     }
 
     public static class ViewModelLocationProvider

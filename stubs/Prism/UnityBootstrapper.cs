@@ -20,7 +20,6 @@ namespace Prism.Unity
             Container.RegisterInstance(Container);
             var eventAggregator = new EventAggregator();
             Container.RegisterInstance(eventAggregator);
-            Container.RegisterInstance<IEventAggregator>(eventAggregator);
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(Container));
             ConfigureViewModelLocator();
             Shell = CreateShell();
