@@ -29,11 +29,11 @@ namespace PDXC.Tests
         public void ListsTheControllersAsSerialAndInfoPairs()
         {
             string list = "";
-            Assert.Equal(3, _service.List(ref list));
+            Assert.Equal(4, _service.List(ref list));
             var ports = _service.GetPorts();
-            Assert.Equal(6, ports.Count);
+            Assert.Equal(8, ports.Count);
             Assert.Equal(list, string.Join(",", ports));
-            Assert.All(Enumerable.Range(0, 3), i => Assert.Contains("PDXC", ports[2 * i + 1].ToUpper()));
+            Assert.All(Enumerable.Range(0, 4), i => Assert.Contains("PDXC", ports[2 * i + 1].ToUpper()));
             Assert.Equal("PDXC", ports[1].Split('&')[2]);
         }
 
@@ -93,6 +93,53 @@ namespace PDXC.Tests
             Assert.Equal(0, _service.SetDaisyChain(saved));
             Assert.Equal(DaisyChainModeEnum.Secondary1, _service.GetDaisyChainStatus(0));
             Assert.Equal(0, _service.SetDaisyChain(0));
+        }
+
+        [Fact]
+        public void HomeAllFinishesAtOnceAndAChainedJogMovesEachStageByItsScaledStep()
+        {
+            Assert.True(_service.TryOpenDevice(Serial(2)) >= 0);
+            Assert.Equal(0, _service.SetDaisyChain(2));
+            Assert.True(_service.TryOpenDevice(Serial(3)) >= 0);
+            Assert.Equal(0, _service.SetDaisyChain(1));
+            try
+            {
+                Assert.Equal(0, _service.SetAllHome("0,1"));
+                Assert.True(_service.GetCalibrationIsCompleted(0) && _service.GetCalibrationIsCompleted(1));
+
+                // JogStep 0.01 and 0.02 times the PDX1 JogStepMultiple 100000, as GetDaisychainCommand sends them.
+                Assert.Equal(0, _service.Set("M0:SPR=1000_S1:SPR=-2000\r"));
+                Assert.True(WaitFor(() => Position(0) == 0.01 && Position(1) == -0.02));
+            }
+            finally
+            {
+                _service.SetDaisyChain(0);
+                _service.TryOpenDevice(Serial(2));
+                _service.SetDaisyChain(0);
+            }
+        }
+
+        [Fact]
+        public void AnOpenLoopStepMovesTheStageByTheStep()
+        {
+            Assert.True(_service.TryOpenDevice(Serial(3)) >= 0);
+            Assert.Equal(0, _service.Set_OpenLoop(PDXCDataService.LoopMode.OpenLoop));
+            try
+            {
+                var before = Position(0);
+                Assert.Equal(0, _service.SetStepPulseAndResponse(0.5, 0));
+                Assert.Equal(before + 0.5, Position(0), 9);
+            }
+            finally
+            {
+                _service.Set_OpenLoop(PDXCDataService.LoopMode.CloseLoop);
+            }
+        }
+
+        private double Position(int markNo)
+        {
+            _service.GetCurrentPosition(out double position, markNo);
+            return Math.Round(position, 9);
         }
 
         private static bool WaitFor(Func<bool> done)

@@ -20,7 +20,7 @@ namespace PDXC.Tests
             services.CreateEntry();
 
             var details = services.GetAllDevicesDetailList();
-            Assert.Equal(3, details.Count);
+            Assert.Equal(4, details.Count);
             Assert.All(details, d => Assert.Equal("PDXC", d.Product));
             details[0].IsConnected = true;
             Assert.Same(details, services.GetAllDevicesDetailList());

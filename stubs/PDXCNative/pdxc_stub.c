@@ -36,6 +36,7 @@ static unit units[] = {
     { "112000001", "USB\\VID_1313&PID_80C0&PDXC&Thorlabs&COM3", "11400001PDX1*", "1.0.3,2.0", 0 },
     { "112000002", "USB\\VID_1313&PID_80C0&PDXC&Thorlabs&COM4", "11400002PD2*", "1.0.3,2.0", 2 },
     { "112000003", "USB\\VID_1313&PID_80C0&PDXC&Thorlabs&COM5", "11400003SMC*", "1.0.3,2.0", 1 },
+    { "112000004", "USB\\VID_1313&PID_80C0&PDXC&Thorlabs&COM6", "11400004PDX1*", "1.0.3,2.0", 0 },
 };
 #define COUNT (int)(sizeof units / sizeof units[0])
 
@@ -113,6 +114,14 @@ static int move(unit *u, double target)
         return refuse(u, OUTOFRANGE);
     u->target = target;
     return u->err = 0;
+}
+
+/* A step of d: in open loop the stage moves by it at once (no homing or limit rule). */
+static int stepBy(unit *u, double d)
+{
+    if (u->loop)
+        return u->pos += d, u->target = u->pos, u->err = 0;
+    return move(u, u->target + d);
 }
 
 #define UNIT unit *u = find(hdl, secondary); if (!u) return -1
@@ -227,7 +236,7 @@ int Set_TargetPosition(int hdl, int secondary, double value)
 int Set_StepPulseAndResponse(int hdl, int secondary, double value)
 {
     UNIT;
-    return move(u, u->target + value);
+    return stepBy(u, value);
 }
 
 /* value 1 starts homing: the stage runs to 0 and is calibrated when it gets there. */
@@ -267,8 +276,8 @@ static int each(int hdl, const char *indexs, int store, int value)
         unit *u = find(hdl, atoi(p));
         if (!u)
             result = -1;
-        else if (!store)
-            Set_PositionCalibration(hdl, atoi(p), 1);
+        else if (!store) /* homing finishes before the call returns */
+            u->pos = u->target = 0, u->calibrated = 1, u->homing = 0, u->err = 0;
         else if (!value)
             defaults(u);
     }
@@ -310,8 +319,8 @@ static int command(int hdl, int secondary, const char *cmd, const char *val)
     UNIT;
     if (!strcmp(cmd, "POS"))
         return move(u, v);
-    if (!strcmp(cmd, "SPR")) /* jog steps come in tenths (PDXR1: ten-thousandths) */
-        return move(u, u->target + v / (u->stage == 4 ? 10000 : 10));
+    if (!strcmp(cmd, "SPR")) /* steps come scaled by the opened controller's stage: 1e5 a unit, PDXR 1e4 */
+        return stepBy(u, v / (strstr(units[hdl].sn2, "PDXR") ? 10000 : 100000));
     if (!strcmp(cmd, "MOVF") || !strcmp(cmd, "MOVB")) /* "steps.channel" */
         return jog(hdl, secondary, cmd[3] == 'F' ? atoi(val) : -atoi(val), dot ? atoi(dot + 1) : 0);
     if (!strcmp(cmd, "ING"))
