@@ -12,7 +12,7 @@ namespace Thorlabs.PDXC.Shell
         public static void Main()
         {
             var application = new Application { ShutdownMode = ShutdownMode.OnMainWindowClose };
-            new CustomBootstrapper().Run();
+            application.Startup += (sender, e) => new CustomBootstrapper().Run();
             application.Run();
         }
     }
