@@ -66,6 +66,8 @@ namespace Thorlabs.PDXC.Shared.Common
         public DeviceDetail Clone()
         {
             var copy = (DeviceDetail)MemberwiseClone();
+            // A copy only lists the device: it never builds a plugin of its own.
+            copy.CreatePlugin = null;
             return copy;
         }
     }

@@ -27,6 +27,8 @@ namespace PDXC.Tests
             Assert.True(services.GetAllDevicesDetailList()[0].IsConnected);
 
             var select = new SelectSingleDeviceWindowViewModel();
+            // The select window's grid reads every row's Plugin: listing must not build one.
+            Assert.All(select.DeviceDetailList, d => Assert.Null(d.Plugin));
             select.DeviceDetailList[1].FriendlyName = "Bench";
             select.DeviceDetailList[2].FriendlyName = "";
             select.ConfirmCommand.Execute(select.DeviceDetailList[1].SerialNumber);
