@@ -30,6 +30,9 @@ namespace Thorlabs.PDXC.Shell
 
             LocalizationManager manager = LocalizationManager.GetInstance();
             manager.AddListener(LocalizationService.GetInstance());
+            // The plugin's texts show before any device connects, so its service follows the
+            // language from the start too.
+            manager.AddListener(Plugin.Localization.PluginLocalizationService.GetInstance());
 
             // An empty setting is filled with the manager's current language, so the check below
             // finds nothing to change.
