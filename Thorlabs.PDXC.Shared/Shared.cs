@@ -103,7 +103,8 @@ namespace Thorlabs.PDXC.Shared.Common
 namespace Thorlabs.PDXC.Shared.Helper
 {
     /// <summary>
-    /// Appends timestamped lines to a log file in the work folder.
+    /// Appends timestamped lines to the log the support window shows:
+    /// LocalApplicationData\Thorlabs\PDXC\<ProductName>-<SerialNo>.txt.
     /// </summary>
     public static class LogHelper
     {
@@ -115,7 +116,9 @@ namespace Thorlabs.PDXC.Shared.Helper
             {
                 try
                 {
-                    File.AppendAllText(Path.Combine(ThorlabsProduct.WorkDirectory, "PDXC.log"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} ERROR {message}{Environment.NewLine}");
+                    string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Thorlabs", "PDXC");
+                    Directory.CreateDirectory(folder);
+                    File.AppendAllText(Path.Combine(folder, ThorlabsProduct.ProductName + "-" + ThorlabsProduct.SerialNo + ".txt"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} ERROR {message}{Environment.NewLine}");
                 }
                 catch (IOException)
                 {
