@@ -135,11 +135,6 @@ namespace Thorlabs.PDXC.Shared.Localization
     public class LocalizationClassTemplate<TKey> where TKey : struct
     {
         protected static ILocalizationService serviceInstance;
-
-        public static string GetString(TKey key)
-        {
-            return (serviceInstance as LocalizationServiceTemplate<TKey>)?.GetLocalizationString(key) ?? key.ToString();
-        }
     }
 
     /// <summary>

@@ -50,6 +50,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 _pdxcEventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Subscribe(UpdateStoreStatus);
                 _pdxcEventAggregator.GetEvent<UpdateSyncEnableState>().Subscribe(UpdateSyncEnableState);
                 _pdxcEventAggregator.GetEvent<SingleDeviceDisConnectedEvent>().Subscribe(OnSingleDeviceDisconnected);
+                _pdxcEventAggregator.GetEvent<UpdateStatusEvent>().Subscribe(UpdateStatus);
 
 
                 _pdxcEventAggregator.GetEvent<SaveProfileEvent>().Subscribe(OnSaveProfile);
@@ -405,6 +406,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 SetProperty(ref _ErrorMessage, value);
             }
+        }
+
+        /// <summary>
+        /// After a language switch the status key is raised again, so its text is looked up anew.
+        /// </summary>
+        private void UpdateStatus(string s)
+        {
+            OnPropertyChanged("ErrorMessage");
         }
        
 
@@ -1318,6 +1327,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 _pdxcEventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Unsubscribe(UpdateStoreStatus);
                 _pdxcEventAggregator.GetEvent<UpdateSyncEnableState>().Unsubscribe(UpdateSyncEnableState);
                 _pdxcEventAggregator.GetEvent<SingleDeviceDisConnectedEvent>().Unsubscribe(OnSingleDeviceDisconnected);
+                _pdxcEventAggregator.GetEvent<UpdateStatusEvent>().Unsubscribe(UpdateStatus);
 
                 _pdxcEventAggregator.GetEvent<SaveProfileEvent>().Unsubscribe(OnSaveProfile);
                 _pdxcEventAggregator.GetEvent<LoadProfileEvent>().Unsubscribe(OnLoadProfile);

@@ -128,6 +128,7 @@ namespace Thorlabs.PDXC.Shell.View
                 // The menu header text is passed as the language name, so headers must match the
                 // manager's language names.
                 localizationManager.SetLanguage(((sender as RadMenuItem).Header).ToString());
+                ServiceLocator.Current.GetInstance<EventAggregator>().GetEvent<Thorlabs.PDXC.Shared.Events.UpdateStatusEvent>().Publish("");
                 // The saved value is what the manager reports as current, not the header text.
                 Thorlabs.PDXC.Shell.Properties.Settings.Default.Language = localizationManager.CurrentLanguage;
                 Thorlabs.PDXC.Shell.Properties.Settings.Default.Save();

@@ -259,6 +259,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             PdxcEventAggregator.GetEvent<DaisyChainConnectEvent>().Subscribe(DaisyChainConnect);
             PdxcEventAggregator.GetEvent<UpdateHomeAllAccordingEachDisableEvent>().Subscribe(UpdateHomeAllEnableStatus);
             PdxcEventAggregator.GetEvent<UpdateSingleMultiTagEvent>().Subscribe(UpdateSingleMultiTag);
+            PdxcEventAggregator.GetEvent<UpdateStatusEvent>().Subscribe(UpdateStatus);
 
             PdxcEventAggregator.GetEvent<Shared.Event.MainOfflineEvent>().Subscribe(SingleDeviceDisConnected);
 
@@ -597,6 +598,12 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // does not raise it, so it is raised here.
             MultiTag = SyncDevicesInfo.ConnectedDevicesCount > 1;
             OnPropertyChanged("IsAllHomeBTVisible");
+        }
+        //After a language switch the ribbon's keys are raised again, so their texts follow
+        private void UpdateStatus(string s)
+        {
+            OnPropertyChanged("LoadButtonLocalizationKind");
+            OnPropertyChanged("SaveButtonLocalizationKind");
         }
         //When Device is choosen from Connection tab , DaisyChain will be connected
         private void DaisyChainConnect(DaisyChainConnectEventArgs e)
