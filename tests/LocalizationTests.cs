@@ -1,7 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Microsoft.Practices.ServiceLocation;
+using Microsoft.Practices.Unity;
+using Prism.Events;
+using Prism.Unity;
 using Thorlabs.PDXC.Plugin.Localization;
+using Thorlabs.PDXC.Plugin.ViewModel;
+using Thorlabs.PDXC.Shared.Events;
 using Thorlabs.PDXC.Shared.Localization;
+using Thorlabs.PDXC.Shell.Localization;
 using Xunit;
 
 public class LocalizationTests
@@ -30,5 +38,37 @@ public class LocalizationTests
         Assert.Equal("de-DE", manager.CurrentLanguage);
         manager.SetLanguage("en-US");
         Assert.Equal("OK", service.GetLocalizationString(PluginLocalziationKey.OK));
+    }
+
+    /// <summary>
+    /// The menu and the options window publish UpdateStatusEvent after a switch: a panel's status
+    /// key is raised again, so its converter looks the text up in the new language. (The ribbon's
+    /// view model holds WPF fields, which Mono can't load.)
+    /// </summary>
+    [Fact]
+    public void ASwitchRaisesThePanelsStatusKeyAgainInTheNewLanguage()
+    {
+        var container = new UnityContainer();
+        var aggregator = new EventAggregator();
+        container.RegisterInstance(aggregator);
+        ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
+        LocalizationManager.LanguageDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages");
+        var manager = LocalizationManager.GetInstance();
+        manager.AddListener(LocalizationService.GetInstance());
+        manager.AddListener(PluginLocalizationService.GetInstance());
+
+        var panel = new SMCViewModel(1) { ErrorMessage = PluginLocalziationKey.HomeCompleted };
+        var raised = new List<string>();
+        panel.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+        manager.SetLanguage("Chinese");
+        aggregator.GetEvent<UpdateStatusEvent>().Publish("");
+        Assert.Contains("ErrorMessage", raised);
+        Assert.Equal("回零完成。", PluginLocalizationService.GetInstance().GetLocalizationString(panel.ErrorMessage));
+        Assert.Equal("保存", LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.Save));
+
+        manager.SetLanguage("English");
+        Assert.Equal("Home completed.", PluginLocalizationService.GetInstance().GetLocalizationString(panel.ErrorMessage));
+        panel.UnsubscribeEvent();
     }
 }
