@@ -67,6 +67,8 @@ namespace Thorlabs.PDXC.Plugin.Plugin
                     ThorlabsProduct.InstallDirectory = path;
                 }
             }
+            RegKey?.Close();
+            RKey.Close();
         }
 
         /// <summary>

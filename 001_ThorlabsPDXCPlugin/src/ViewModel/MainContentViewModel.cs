@@ -16,6 +16,7 @@ using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Enums;
 using Thorlabs.PDXC.Shared.Event;
 using Thorlabs.PDXC.Shared.Events;
+using Thorlabs.PDXC.Shared.Helper;
 using Thorlabs.PDXC.Shared.Interfaces;
 using Thorlabs.PDXC.Shared.Model;
 using Thorlabs.PDXC.Shared.PollingService;
@@ -126,10 +127,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         var originDevices = _PDXCViewModels.Select(i => i.MarkNo).ToArray();
 
                         /// Newly Selected devices
-                        var devicesIndex = deviceSelected.ConnectedDevices.Select(a => a.DeviceIndex).ToArray();
+                        var devicesIndex = deviceSelected.ConnectedDevices.Where(a => a.IsSelected).Select(a => a.DeviceIndex).ToArray();
 
-                        // This is set to every index in the list, selected or not, while
-                        // ConnectedDevicesCount above counts only the selected ones.
                         SyncDevicesInfo.DaisyChainConnectedInfos = devicesIndex;
 
                         /// Determine whether there are unsubscribed devices
@@ -277,8 +276,9 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                                     if (_deviceVM != null)
                                         _PDXCViewModels.Add(_deviceVM);
                                 }
-                                catch
+                                catch (Exception ex)
                                 {
+                                    LogHelper.Error($"MainContent_DeviceSelected:{ex.Message}");
                                 }
                             }
                         }
@@ -349,8 +349,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     disconnectedDevice?.UnsubscribeEvent();
 
                     // This is taken before the panel is removed, since the removal is queued to
-                    // the dispatcher; for now the lost index is still listed here.
-                    SyncDevicesInfo.DaisyChainConnectedInfos = PDXCViewModels.Select(i => i.MarkNo).ToArray();
+                    // the dispatcher, so the lost index is left out here.
+                    SyncDevicesInfo.DaisyChainConnectedInfos = PDXCViewModels.Where(i => i.MarkNo != disConnectedDeviceIndex).Select(i => i.MarkNo).ToArray();
 
                     SyncDevicesInfo.DisableDeviceIndex.Remove(disConnectedDeviceIndex);
 
@@ -533,15 +533,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 if (PDXCPlugin.IsStandAlone)
                 {
-                    // This check is done only in stand-alone mode; a negative stage type turns a
-                    // successful open into a failure result of -1.
+                    // This check is done only in stand-alone mode; a negative stage type closes
+                    // the device again and turns a successful open into a failure result of -1.
                     if (SyncDevicesInfo.MainStageType >= 0)
                     {
                         _pdxcDataService.SN = id;
 
                         // The flag is cleared before the main panel is built so disconnect reports
-                        // for this new session are handled. Note that this is done only in the
-                        // stand-alone branch.
+                        // for this new session are handled.
                         _manualDisConnected = false;
                         DeviceSelected(new DeviceSelectedModel()
                         {
@@ -558,7 +557,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     }
                     else
                     {
-                        res = -1;
+                        _pdxcDataService.TryCloseDevice();
+                        return -1;
                     }
                 }
                 else
@@ -576,6 +576,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                             }
                     };
 
+                    _manualDisConnected = false;
                     // When hosted, the caller may be off the UI thread, so the main panel is built
                     // synchronously on the dispatcher before polling starts.
                     Application.Current.Dispatcher.Invoke(() =>

@@ -207,10 +207,17 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             IsJogging = true;
 
             // The jog runs off the UI thread, and IsJogging and the isolate flag stay set until
-            // JogPD2 returns.
+            // JogPD2 returns or throws.
             Task.Factory.StartNew(() =>
             {
-                JogPD2(isForward);
+                try
+                {
+                    JogPD2(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;//main change
                 IsJogging = false;
 

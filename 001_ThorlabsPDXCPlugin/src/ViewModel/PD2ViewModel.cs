@@ -201,7 +201,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             // until it completes.
             Task.Factory.StartNew(() =>
             {
-                JogPD2(isForward);
+                try
+                {
+                    JogPD2(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
             });

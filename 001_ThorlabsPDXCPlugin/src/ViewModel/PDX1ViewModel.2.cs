@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Threading;
@@ -833,7 +834,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             IsJogging = true;
             Task.Factory.StartNew(() =>
             {
-                JogPDX(isForward);
+                try
+                {
+                    JogPDX(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
             });
@@ -864,19 +872,19 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     // Jog steps are scaled to device units by JogStepMultiple, e.g. a step of
                     // 0.001 becomes 100 on most stages and 10 on PDXR1; the main stage is
                     // addressed "M0" and each chained stage "_S" with its number.
-                    command = string.Format("M0:{0}={1}", basecmd, JogStep * JogStepMultiple * direction);
+                    command = string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, JogStep * JogStepMultiple * direction);
                     foreach (var dv in SyncDevicesInfo.SyncDeviceInformation)
                     {
                         // Every chained stage uses its own stored step but the main stage's
                         // multiple and direction.
-                        command = command + string.Format("_S{0}:{1}={2}", dv.MarkNo, basecmd, dv.JogStep * JogStepMultiple * direction);
+                        command = command + string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", dv.MarkNo, basecmd, dv.JogStep * JogStepMultiple * direction);
                     }
                     break;
                 case CommandType.Move:
-                    command = string.Format("M0:{0}={1}", basecmd, SetPosition);
+                    command = string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, SetPosition);
                     foreach (var dv in SyncDevicesInfo.SyncDeviceInformation)
                     {
-                        command = command + string.Format("_S{0}:{1}={2}", dv.MarkNo, basecmd, dv.SetPosition);
+                        command = command + string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", dv.MarkNo, basecmd, dv.SetPosition);
                     }
                     break;
                 case CommandType.AnalogIn:
@@ -917,13 +925,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     case AnalogInParametersType.Gain:
                         cmd = "ING";
-                        cmdData = AiGain.ToString();
+                        cmdData = AiGain.ToString(CultureInfo.InvariantCulture);
                         break;
                     case AnalogInParametersType.Offset:
                         cmd = "INO";
                         // On PDXR1 the offset is scaled by 0.01 before sending; on other stages it
                         // is sent unchanged.
-                        cmdData = (AiOffset*AiOffsetMultiple).ToString();
+                        cmdData = (AiOffset*AiOffsetMultiple).ToString(CultureInfo.InvariantCulture);
                         break;
                 }
                 var command = GetDaisychainCommand(cmd, cmdData);
@@ -981,14 +989,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         // Edge 0 selects the rising command and 1 the falling one; the step size
                         // is placed in the brackets.
                         cmd = TriggerFSSEdge == 0 ? "FR[{0}]" : "FF[{0}]";
-                        cmd = string.Format(cmd, TriggerFSSStepSize.ToString());
+                        cmd = string.Format(cmd, TriggerFSSStepSize.ToString(CultureInfo.InvariantCulture));
                         break;
                     case 2://事件定位
                         // Event positioning sends both trigger points as one comma-joined command.
                         var cmd1 = (TriggerFP1Edge == 0 ? "PR[{0}]" : "PF[{0}]");
-                        cmd1 = string.Format(cmd1, Convert.ToString(TriggerFP1Position));
+                        cmd1 = string.Format(cmd1, Convert.ToString(TriggerFP1Position, CultureInfo.InvariantCulture));
                         var cmd2 = (TriggerFP2Edge == 0 ? "PR[{0}]" : "PF[{0}]");
-                        cmd2 = string.Format(cmd2, Convert.ToString(TriggerFP2Position));
+                        cmd2 = string.Format(cmd2, Convert.ToString(TriggerFP2Position, CultureInfo.InvariantCulture));
                         cmd = cmd1 + "," + cmd2;
                         break;
                 }
@@ -1058,7 +1066,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 // Entries look like "FR[step]"; the value between the brackets is the second
                 // element after splitting.
                 var temp = status.Split(new char[] { '[', ']' });
-                _triggerFSSStepSize = Convert.ToDouble(temp[1]);
+                _triggerFSSStepSize = Convert.ToDouble(temp[1], CultureInfo.InvariantCulture);
                 OnPropertyChanged("TriggerFSSEdge");
                 OnPropertyChanged("TriggerFSSStepSize");
             }
@@ -1069,9 +1077,9 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 _triggerFP1Edge = (temp[0].Contains("PR") ? 0 : 1);
                 _triggerFP2Edge = (temp[1].Contains("PR") ? 0 : 1);
                 var pos = temp[0].Split(new char[] { '[', ']' });
-                _triggerFP1Position = Convert.ToDouble(pos[1]);
+                _triggerFP1Position = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
                 pos = temp[1].Split(new char[] { '[', ']' });
-                _triggerFP2Position = Convert.ToDouble(pos[1]);
+                _triggerFP2Position = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
                 OnPropertyChanged("TriggerFP1Edge");
                 OnPropertyChanged("TriggerFP2Edge");
                 OnPropertyChanged("TriggerFP1Position");
@@ -1148,7 +1156,10 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 if (IsOpenLoop != deviceProfile.IsOpenLoop)
                 {
                     IsOpenLoop = deviceProfile.IsOpenLoop;
-                    ChooseLoop(null);
+                    // Run here rather than through ChooseLoop's task, so the loop change's trigger
+                    // command goes out before the loaded ones below.
+                    LoopModeDifferentTime = 5;
+                    UpdateParasAfterLoopChange();
                 }
                 _positionLimitMin = deviceProfile.PositionLimitMin;
                 _positionLimitMax = deviceProfile.PositionLimitMax;
@@ -1295,15 +1306,18 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             else
             {
                 Task.Factory.StartNew(() => {
-                    // Polls once a second until the reported position is within 0.01 of the set
-                    // point; there is no timeout, so a target the stage never reaches keeps this
-                    // task and IsMoving alive indefinitely.
-                    while (Math.Abs(SetPosition - Position) > 0.01)
+                    // Polls once a second, for up to 30 checks, until the reported position is
+                    // within 0.01 of the set point; only a reached target is reported as completed.
+                    int checkCount = 30;
+                    while (Math.Abs(SetPosition - Position) > 0.01 && checkCount-- > 0)
                     {
                         Thread.Sleep(1000);
                     }
-                    StatusType = DeviceStatus.NORMAL;
-                    this.ErrorMessage = PluginLocalziationKey.MoveCompleted;
+                    if (Math.Abs(SetPosition - Position) <= 0.01)
+                    {
+                        StatusType = DeviceStatus.NORMAL;
+                        this.ErrorMessage = PluginLocalziationKey.MoveCompleted;
+                    }
                     IsMoving = false;
                 });
             }
@@ -1434,8 +1448,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             // The reply is read as "LM:1[min,max]"; the text between the brackets holds both
             // limits.
             string[] range = subStr[1].Split(',');
-            _positionLimitMin = Convert.ToDouble(range[0]);
-            _positionLimitMax = Convert.ToDouble(range[1]);
+            _positionLimitMin = Convert.ToDouble(range[0], CultureInfo.InvariantCulture);
+            _positionLimitMax = Convert.ToDouble(range[1], CultureInfo.InvariantCulture);
             OnPropertyChanged("PositionLimitMin");
             OnPropertyChanged("PositionLimitMax");
         }

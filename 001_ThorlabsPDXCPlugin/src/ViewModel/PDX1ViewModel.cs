@@ -1,5 +1,6 @@
 using Prism.Commands;
 using System;
+using System.Globalization;
 using System.Windows.Input;
 using Thorlabs.PDXC.Shared;
 using Thorlabs.PDXC.Shared.Helper;
@@ -898,12 +899,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             var pdxDeviceProfileModel = profile as PDXDeviceProfileModel;
             if (pdxDeviceProfileModel != null)
             {
-                // The loop mode is applied through ChooseLoop, which also arms the loop-mode
-                // countdown.
+                // The loop mode is applied as ChooseLoop does, arming the loop-mode countdown, but
+                // on this thread, so its trigger command is sent before the loaded ones below.
                 if (IsOpenLoop != pdxDeviceProfileModel.IsOpenLoop)
                 {
                     IsOpenLoop = pdxDeviceProfileModel.IsOpenLoop;
-                    ChooseLoop(null);
+                    LoopModeDifferentTime = 5;
+                    UpdateParasAfterLoopChange();
                 }
                 // Backing fields are written directly so the property setters do not start one
                 // background device write each, and do not clamp SetPosition, which could start a
@@ -1064,7 +1066,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             IsJogging = true;
             Task.Factory.StartNew(() =>
             {
-                JogPDX(isForward);
+                try
+                {
+                    JogPDX(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
             });
@@ -1094,19 +1103,19 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     // Jog steps are scaled by JogStepMultiple into device counts. For example, a
                     // forward JogStep of 0.01 with a multiple of 100000 gives "M0:SPR=1000".
                     // Followers are scaled with this stage's multiple, not their own.
-                    command += string.Format("M0:{0}={1}", basecmd, (JogStep * JogStepMultiple * Isjog));
+                    command += string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, (JogStep * JogStepMultiple * Isjog));
                     foreach (var deviceinfo in SyncDevicesInfo.SyncDeviceInformation)
                     {
                         // Each follower is appended as "_S<MarkNo>:<cmd>=<value>". For example:
                         // "M0:POS=1.5_S1:POS=2\r".
-                        command += string.Format("_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, (deviceinfo.JogStep * JogStepMultiple * Isjog));
+                        command += string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, (deviceinfo.JogStep * JogStepMultiple * Isjog));
                     }
                     break;
                 case CommandType.Move:
-                    command += string.Format("M0:{0}={1}", basecmd, SetPosition);
+                    command += string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, SetPosition);
                     foreach (var deviceinfo in SyncDevicesInfo.SyncDeviceInformation)
                     {
-                        command += string.Format("_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, deviceinfo.SetPosition);
+                        command += string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, deviceinfo.SetPosition);
                     }
                     break;
                 case CommandType.AnalogIn:
@@ -1148,13 +1157,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     case AnalogInParametersType.Gain:
                         basecmd = "ING";
-                        cmdData = AiGain.ToString();
+                        cmdData = AiGain.ToString(CultureInfo.InvariantCulture);
                         break;
                     case AnalogInParametersType.Offset:
                         basecmd = "INO";
                         // PDXR stages scale the offset by 0.01 in this chained command. For
                         // example, 150 is sent as 1.5.
-                        cmdData = (AiOffset * AiOffsetMultiple).ToString();
+                        cmdData = (AiOffset * AiOffsetMultiple).ToString(CultureInfo.InvariantCulture);
                         break;
                 }
                 var cmd = GetDaisychainCommand(basecmd, cmdData, CommandType.AnalogIn);
@@ -1216,11 +1225,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         break;
                     case 1:
                         string fss = TriggerFSSEdge == 0 ? "FR[{0}]" : "FF[{0}]";
-                        triggerCommand = string.Format(fss, TriggerFSSStepSize.ToString());
+                        triggerCommand = string.Format(fss, TriggerFSSStepSize.ToString(CultureInfo.InvariantCulture));
                         break;
                     case 2:
-                        string fp1 = string.Format(TriggerFP1Edge == 0 ? "PR[{0}]" : "PF[{0}]", Convert.ToString(TriggerFP1Position));
-                        string fp2 = string.Format(TriggerFP2Edge == 0 ? "PR[{0}]" : "PF[{0}]", Convert.ToString(TriggerFP2Position));
+                        string fp1 = string.Format(TriggerFP1Edge == 0 ? "PR[{0}]" : "PF[{0}]", Convert.ToString(TriggerFP1Position, CultureInfo.InvariantCulture));
+                        string fp2 = string.Format(TriggerFP2Edge == 0 ? "PR[{0}]" : "PF[{0}]", Convert.ToString(TriggerFP2Position, CultureInfo.InvariantCulture));
                         triggerCommand = fp1 + "," + fp2;
                         break;
                     default:
@@ -1293,7 +1302,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 // "FR[0.5]" splits on the brackets into "FR", "0.5" and an empty string, so the
                 // value is at index 1.
                 string[] tempArray = status.Split('[', ']');
-                _triggerFSSStepSize = Convert.ToDouble(tempArray[1]);
+                _triggerFSSStepSize = Convert.ToDouble(tempArray[1], CultureInfo.InvariantCulture);
                 OnPropertyChanged("TriggerFSSEdge");
                 OnPropertyChanged("TriggerFSSStepSize");
             }
@@ -1305,9 +1314,9 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 _triggerFP1Edge = tempArray[0].Contains("PR") ? 0 : 1;
                 _triggerFP2Edge = tempArray[1].Contains("PR") ? 0 : 1;
                 string[] tempArray1 = tempArray[0].Split('[', ']');
-                _triggerFP1Position = Convert.ToDouble(tempArray1[1]);
+                _triggerFP1Position = Convert.ToDouble(tempArray1[1], CultureInfo.InvariantCulture);
                 string[] tempArray2 = tempArray[1].Split('[', ']');
-                _triggerFP2Position = Convert.ToDouble(tempArray2[1]);
+                _triggerFP2Position = Convert.ToDouble(tempArray2[1], CultureInfo.InvariantCulture);
                 OnPropertyChanged("TriggerFP1Edge");
                 OnPropertyChanged("TriggerFP2Edge");
                 OnPropertyChanged("TriggerFP1Position");
@@ -1396,14 +1405,19 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 Task.Factory.StartNew(() =>
                 {
-                    // Waits with no timeout until the polled Position is within 0.01 of the
-                    // target, checking once per second. IsMoving stays true until then.
-                    while (Math.Abs(SetPosition - Position) > 0.01)
+                    // Waits until the polled Position is within 0.01 of the target, checking once
+                    // per second for up to 30 checks as Home does. A stage that stops short gets
+                    // no completion message; IsMoving is cleared either way.
+                    int checkCount = 30;
+                    while (Math.Abs(SetPosition - Position) > 0.01 && checkCount-- > 0)
                     {
                         System.Threading.Thread.Sleep(1000);
                     }
-                    StatusType = DeviceStatus.NORMAL;
-                    ErrorMessage = PluginLocalziationKey.MoveCompleted;
+                    if (Math.Abs(SetPosition - Position) <= 0.01)
+                    {
+                        StatusType = DeviceStatus.NORMAL;
+                        ErrorMessage = PluginLocalziationKey.MoveCompleted;
+                    }
                     IsMoving = false;
                 });
             }
@@ -1540,8 +1554,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             // Expects a reply that contains "[min,max]". For example, "[-10,10]" splits to
             // "-10,10", giving -10 and 10.
             var pos = _pdxcDataService.GetPositionLimit(MarkNo).Split('[', ']')[1].Split(',');
-            _positionLimitMin = Convert.ToDouble(pos[0]);
-            _positionLimitMax = Convert.ToDouble(pos[1]);
+            _positionLimitMin = Convert.ToDouble(pos[0], CultureInfo.InvariantCulture);
+            _positionLimitMax = Convert.ToDouble(pos[1], CultureInfo.InvariantCulture);
             OnPropertyChanged("PositionLimitMin");
             OnPropertyChanged("PositionLimitMax");
         }

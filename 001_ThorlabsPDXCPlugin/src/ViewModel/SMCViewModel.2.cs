@@ -187,7 +187,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 var errState = (DeviceErrorMessage)Convert.ToInt32(currentStatusSplit[0]);
                 // The backing fields are written directly, so a polled value is not sent back to
-                // the device and not pushed to sync.
+                // the device; UpdateSyncParas then copies it into the sync entry.
                 _smcCh1Velocity = Convert.ToInt32(currentStatusSplit[1]);
                 OnPropertyChanged("SMCCh1Velocity");
                 _smcCh1StepSize = Convert.ToInt32(currentStatusSplit[2]);
@@ -196,6 +196,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 OnPropertyChanged("SMCCh2Velocity");
                 _smcCh2StepSize = Convert.ToInt32(currentStatusSplit[4]);
                 OnPropertyChanged("SMCCh2StepSize");
+                UpdateSyncParas();
 
                 HandleErr(errState, true);
             }
@@ -223,7 +224,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             IsJogging = true;
             Task.Factory.StartNew(() =>
             {
-                JogSMC(isForward);
+                try
+                {
+                    JogSMC(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
             });

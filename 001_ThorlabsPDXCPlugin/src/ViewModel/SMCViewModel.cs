@@ -320,7 +320,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 DeviceErrorMessage message = (DeviceErrorMessage)Convert.ToInt32(strArr[0]);
                 // The backing fields are written directly rather than through the setters, so
                 // values read from the device are not sent back to it. OnPropertyChanged refreshes
-                // the bindings.
+                // the bindings, and UpdateSyncParas copies them into this unit's sync entry.
                 _smcCh1Velocity = Convert.ToInt32(strArr[1]);
                 OnPropertyChanged(nameof(SMCCh1Velocity));
                 _smcCh1StepSize = Convert.ToInt32(strArr[2]);
@@ -329,6 +329,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 OnPropertyChanged(nameof(SMCCh2Velocity));
                 _smcCh2StepSize = Convert.ToInt32(strArr[4]);
                 OnPropertyChanged(nameof(SMCCh2StepSize));
+                UpdateSyncParas();
                 HandleErr(message, true);
             }
             else
@@ -349,12 +350,19 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         public override void OnJog(bool isForward)
         {
             // Both flags are raised on the calling thread before the task starts, and the task
-            // clears them once JogSMC returns.
+            // clears them once JogSMC returns or throws.
             SyncDevicesInfo.IsIsolateTimer = true;
             IsJogging = true;
             Task.Factory.StartNew(() =>
             {
-                JogSMC(isForward);
+                try
+                {
+                    JogSMC(isForward);
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
+                }
                 SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
             });

@@ -613,31 +613,35 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         public void SetTriggerParas(string cmd)
         {
             // IsIsolateTimer makes GetDeviceValue skip polling while this command is in flight. It
-            // is set back to false at the end, but a throw from Set leaves it true.
+            // is set back to false at the end, also when Set throws.
             SyncDevicesInfo.IsIsolateTimer = true;
-
-            if (MarkNo == 0)
+            try
             {
-                SyncDevicesInfo.MainTriggerCmd = cmd;
-            }
+                if (MarkNo == 0)
+                {
+                    SyncDevicesInfo.MainTriggerCmd = cmd;
+                }
 
-            // Only the main device, and only while at least one secondary is synced, sends the
-            // chained command, so one write sets the trigger on the whole chain. Secondaries, or a
-            // main with no synced devices, set only their own trigger, and then only when cmd is
-            // not empty.
-            if (SyncDevicesInfo.SyncDeviceInformation.Count > 0 && MarkNo == 0)
+                // Only the main device, and only while at least one secondary is synced, sends the
+                // chained command, so one write sets the trigger on the whole chain. Secondaries, or a
+                // main with no synced devices, set only their own trigger, and then only when cmd is
+                // not empty.
+                if (SyncDevicesInfo.SyncDeviceInformation.Count > 0 && MarkNo == 0)
+                {
+                    var command = "ETM";
+                    var finalcmd = GetDaisychainCommand(command, cmd, CommandType.Trigger);
+
+                    _pdxcDataService.Set(finalcmd);
+                }
+                else if (!string.IsNullOrEmpty(cmd))
+                {
+                    _pdxcDataService.SetCurrentStatusInExternalTrigger(cmd, MarkNo);
+                }
+            }
+            finally
             {
-                var command = "ETM";
-                var finalcmd = GetDaisychainCommand(command, cmd, CommandType.Trigger);
-
-                _pdxcDataService.Set(finalcmd);
+                SyncDevicesInfo.IsIsolateTimer = false;
             }
-            else if (!string.IsNullOrEmpty(cmd))
-            {
-                _pdxcDataService.SetCurrentStatusInExternalTrigger(cmd, MarkNo);
-            }
-
-            SyncDevicesInfo.IsIsolateTimer = false;
         }
 
         public virtual void UpdateQueryTriggerPara(string status)
@@ -701,9 +705,10 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         LogHelper.Error($@"{"Enable"} execute failed,error info is {ret}");
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    IsDisabled = !IsDisabled;
+                    StatusType = DeviceStatus.WARNING;
+                    LogHelper.Error($@"{"Enable"} execute failed,error info is {ex.Message}");
                     SyncDevicesInfo.DisableDeviceIndex.Remove(MarkNo);
                 }
             });
@@ -1147,7 +1152,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 InitialDirectory = path,
                 Filter = "Json files (*.json)|*.json;"
             };
-            if (openFileDialog.ShowDialog().Value != true)
+            if (Application.Current.Dispatcher.Invoke(() => openFileDialog.ShowDialog()).Value != true)
             {
                 return -1;
             }

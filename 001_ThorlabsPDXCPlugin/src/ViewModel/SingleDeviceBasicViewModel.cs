@@ -523,9 +523,10 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Enable", result.ToString()));
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    IsDisabled = !IsDisabled;
+                    StatusType = DeviceStatus.WARNING;
+                    LogHelper.Error($"Enable execute failed,error info is {ex.Message}");
                     SyncDevicesInfo.DisableDeviceIndex.Remove(MarkNo);
                 }
             });
@@ -727,7 +728,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 InitialDirectory = currentDirectory,
                 Filter = "Json files (*.json)|*.json;"
             };
-            if (!dlg.ShowDialog().Value)
+            // The handler runs on a background thread, so the dialog is shown on the UI thread.
+            if (!Application.Current.Dispatcher.Invoke(() => dlg.ShowDialog()).Value)
             {
                 return -1;
             }
@@ -1156,28 +1158,33 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         /// <param name="cmd">The command.</param>
         public void SetTriggerParas(string cmd)
         {
-            // Polling is suspended for the duration of the trigger write.
+            // Polling is suspended for the duration of the trigger write, even one that throws.
             SyncDevicesInfo.IsIsolateTimer = true;
-
-            // The main stage records its command so that secondaries syncing later can copy it in
-            // SyncToMainTriggerMode.
-            if (MarkNo == 0) SyncDevicesInfo.MainTriggerCmd = cmd;
-
-            // Only the main stage with synced secondaries sends one chained write. Secondaries,
-            // and a main with no synced secondaries, set only their own trigger state, and an
-            // empty command is skipped.
-            if (SyncDevicesInfo.SyncDeviceInformation.Count > 0 && MarkNo == 0)
+            try
             {
-                var basecmd = "ETM";
-                var data = GetDaisychainCommand(basecmd, cmd, CommandType.Trigger);
+                // The main stage records its command so that secondaries syncing later can copy it in
+                // SyncToMainTriggerMode.
+                if (MarkNo == 0) SyncDevicesInfo.MainTriggerCmd = cmd;
 
-                int result = _pdxcDataService.Set(data);
+                // Only the main stage with synced secondaries sends one chained write. Secondaries,
+                // and a main with no synced secondaries, set only their own trigger state, and an
+                // empty command is skipped.
+                if (SyncDevicesInfo.SyncDeviceInformation.Count > 0 && MarkNo == 0)
+                {
+                    var basecmd = "ETM";
+                    var data = GetDaisychainCommand(basecmd, cmd, CommandType.Trigger);
+
+                    int result = _pdxcDataService.Set(data);
+                }
+                else if(!string.IsNullOrEmpty(cmd))
+                {
+                    _pdxcDataService.SetCurrentStatusInExternalTrigger(cmd,MarkNo);
+                }
             }
-            else if(!string.IsNullOrEmpty(cmd))
+            finally
             {
-                _pdxcDataService.SetCurrentStatusInExternalTrigger(cmd,MarkNo);
+                SyncDevicesInfo.IsIsolateTimer = false;
             }
-            SyncDevicesInfo.IsIsolateTimer = false;
         }
 
         public virtual void UpdateQueryTriggerPara(string status)
