@@ -163,11 +163,12 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
                 throw new ArgumentException(serialNumber + " is not a available device serial number");
             }
 
+            // Marked and selected only once the plugin's Connect call has returned.
+            deviceDetail.Plugin.GetControler().Connect(deviceDetail.SerialNumber);
             deviceDetail.IsConnected = true;
             // SelectedDeviceDetail is what GetCurrentConnectStageType and GetConnectedDevices act
             // on.
             SelectedDeviceDetail = deviceDetail;
-            deviceDetail.Plugin.GetControler().Connect(deviceDetail.SerialNumber);
 
             var eventAggregator = ServiceLocator.Current.GetInstance<EventAggregator>();
             eventAggregator.GetEvent<ConnectDeviceEvent>().Publish(deviceDetail);
@@ -182,6 +183,10 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
             }
 
             deviceDetail.IsConnected = false;
+            if (SelectedDeviceDetail == deviceDetail)
+            {
+                SelectedDeviceDetail = null;
+            }
             deviceDetail.Plugin.GetControler().Disconnect();
 
 

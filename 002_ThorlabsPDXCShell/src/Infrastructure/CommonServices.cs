@@ -188,11 +188,12 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
                 throw new ArgumentException($"{serialNumber} is not a available device serial number");
             }
 
-            // IsConnected and the selection are set before the plugin's Connect call runs.
+            // IsConnected and the selection are set only after the plugin's Connect call returns,
+            // so a connect that throws leaves the device neither connected nor selected.
+            targetDeviceDetail.Plugin.GetControler().Connect(targetDeviceDetail.SerialNumber);
             targetDeviceDetail.IsConnected = true;
             this.SelectedDeviceDetail = targetDeviceDetail;
 
-            targetDeviceDetail.Plugin.GetControler().Connect(targetDeviceDetail.SerialNumber);
             // Subscribers get the connected detail. DisconnectDevice publishes null on the same
             // event.
             ServiceLocator.Current.GetInstance<EventAggregator>().GetEvent<ConnectDeviceEvent>().Publish(targetDeviceDetail);
@@ -206,9 +207,13 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
                 throw new ArgumentException($"{serialNumber} is not a available device serial number");
             }
 
-            // SelectedDeviceDetail is not cleared here, so the members that use it keep pointing
-            // at the last connected device.
+            // The selection is dropped with the device, so the members that use it no longer
+            // point at a released device.
             targetDeviceDetail.IsConnected = false;
+            if (this.SelectedDeviceDetail == targetDeviceDetail)
+            {
+                this.SelectedDeviceDetail = null;
+            }
             targetDeviceDetail.Plugin.GetControler().Disconnect();
 
             ServiceLocator.Current.GetInstance<EventAggregator>().GetEvent<ConnectDeviceEvent>().Publish(null);
