@@ -400,6 +400,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             // selection window, so the user can still pick or retry.
                             IsConnecting = false;
                             _commonServices.DisconnectDevice(_serialNumber);
+                            IsConnected = false;
                             ShowSingleSelectWindow();
                         }
                     }
@@ -586,6 +587,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 catch
                 {
                     _commonServices.DisconnectDevice(_serialNumber);
+                    IsConnected = false;
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         RadWindow.Alert(new DialogParameters()

@@ -321,6 +321,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             // and the user can pick a device by hand instead.
                             IsConnecting = false;
                             _commonServices.DisconnectDevice(_serialNumber);
+                            IsConnected = false;
                             ShowSingleSelectWindow();
                         }
                     }
@@ -475,6 +476,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 catch
                 {
                     _commonServices.DisconnectDevice(_serialNumber);
+                    IsConnected = false;
                     Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         RadWindow.Alert(new DialogParameters
