@@ -490,6 +490,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     catch (Exception ex)
                     {
                         LogHelper.Error("OptionSetting_ConnectSelectedDevice:" + ex.Message);
+                        SyncDevicesInfo.IsIsolateTimer = false;
                         IsBusy = false;
                         if (currentDevice != null)
                         {
@@ -760,7 +761,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         {
             SyncDevicesInfo.IsIsolateTimer = true;
             if (ConnectedDeviceParas?.Count == 0 || !IsMainConnected)
+            {
+                SyncDevicesInfo.IsIsolateTimer = false;
                 return;
+            }
             try
             {
                 UpdateJoystickStatus();

@@ -587,9 +587,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     }
                     catch (Exception ex)
                     {
-                        // Any failure is logged, unchecks the slot again and shows the fail
-                        // message formatted with the stored device name.
+                        // Any failure is logged, lowers IsIsolateTimer again, unchecks the slot
+                        // and shows the fail message formatted with the stored device name.
                         LogHelper.Error($"OptionSetting_ConnectSelectedDevice:{ex.Message}");
+                        SyncDevicesInfo.IsIsolateTimer = false;
                         IsBusy = false;
                         if (currentDevice != null)
                         {
@@ -924,6 +925,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // Nothing is read when no device is connected or the main controller is down.
             if (ConnectedDeviceParas?.Count == 0 || !IsMainConnected)
             {
+                SyncDevicesInfo.IsIsolateTimer = false;
                 return;
             }
             try
