@@ -432,13 +432,13 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             {
                                 stagetype = StageType.PDX1A;
                             }
-                            else if (serialNumber.Contains("PDX1D"))
-                            {
-                                stagetype = StageType.PDX1D;
-                            }
                             else if (serialNumber.Contains("PDX1DV"))
                             {
                                 stagetype = StageType.PDX1DV;
+                            }
+                            else if (serialNumber.Contains("PDX1D"))
+                            {
+                                stagetype = StageType.PDX1D;
                             }
                             else if (serialNumber.Contains("PDXG1"))
                             {
