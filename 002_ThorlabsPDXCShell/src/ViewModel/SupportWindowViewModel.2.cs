@@ -153,7 +153,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             var sfd = new SaveFileDialog { Filter = "Normal text file|*.txt", FileName = "log" };
             if (sfd.ShowDialog() == true)
             {
-                using (var fs = File.OpenWrite(sfd.FileName))
+                using (var fs = File.Create(sfd.FileName))
                 {
                     using (var sw = new StreamWriter(fs))
                     {
