@@ -1066,6 +1066,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             catch
             {
                 //设置失败
+                _pdxcDataService.TryCloseDevice();
                 Telerik.Windows.Controls.RadWindow.Alert(new Telerik.Windows.Controls.DialogParameters()
                 {
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SetFail),

@@ -1245,8 +1245,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             }
             catch
             {
-                // Opening, parsing or writing can all land here; the alert is shown and the change
-                // is reported as failed.
+                // Opening, parsing or writing can all land here; the controller is closed, the
+                // alert is shown and the change is reported as failed.
+                _pdxcDataService.TryCloseDevice();
                 RadWindow.Alert(new DialogParameters
                 {
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SetFail),
