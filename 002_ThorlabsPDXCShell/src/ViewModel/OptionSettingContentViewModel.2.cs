@@ -546,9 +546,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         GetDeviceValue();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    LogHelper.Error("OptionSetting_DaisyChainConnect:" + ex.Message);
                 }
                 finally
                 {
@@ -803,8 +803,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 }));
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error("OptionSetting_GetDeviceValue:" + ex.Message);
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
         }
@@ -1023,8 +1024,16 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 RaisePropertyChanged("DevicesInfos");
 
             }
-            catch
+            catch (Exception ex)
             {
+                // A failed scan is logged, and the entries listed so far get their mode-change
+                // handler back.
+                LogHelper.Error("OptionSetting_UpdateDeviceInfos:" + ex.Message);
+                foreach (var dev in _DevicesInfos ?? Enumerable.Empty<PDXCInfos>())
+                {
+                    dev.DaisyChainChangeEvent -= DeviceInfos_DaisyChainChangeEvent;
+                    dev.DaisyChainChangeEvent += DeviceInfos_DaisyChainChangeEvent;
+                }
             }
         }
 

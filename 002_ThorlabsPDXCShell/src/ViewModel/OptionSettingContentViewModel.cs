@@ -662,7 +662,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 SerialNumber = _currentSelectedDeviceInfo.SN
             };
             _pdxcEventAggregator.GetEvent<DaisyChainConnectEvent>().Publish(args);
-            // Runs after Publish returns; exceptions are swallowed, and the finally block always
+            // Runs after Publish returns; exceptions are logged, and the finally block always
             // clears IsBusy, whether or not the connect succeeded.
             Task.Factory.StartNew(() =>
             {
@@ -674,7 +674,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         GetDeviceValue();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    LogHelper.Error($"OptionSetting_DaisyChainConnect:{ex.Message}");
+                }
                 finally
                 {
                     IsBusy = false;
@@ -962,8 +965,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => { OnPropertyChanged(nameof(ConnectedDeviceParas)); }));
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error($"OptionSetting_GetDeviceValue:{ex.Message}");
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
         }
@@ -1200,8 +1204,16 @@ namespace Thorlabs.PDXC.Shell.ViewModel
 
                 OnPropertyChanged(nameof(DevicesInfos));
             }
-            catch
+            catch (Exception ex)
             {
+                // A failed scan is logged, and the entries listed so far get their mode-change
+                // handler back.
+                LogHelper.Error($"OptionSetting_UpdateDeviceInfos:{ex.Message}");
+                foreach (var deviceInfo in _DevicesInfos ?? Enumerable.Empty<PDXCInfos>())
+                {
+                    deviceInfo.DaisyChainChangeEvent -= DeviceInfos_DaisyChainChangeEvent;
+                    deviceInfo.DaisyChainChangeEvent += DeviceInfos_DaisyChainChangeEvent;
+                }
                 return;
             }
         }
