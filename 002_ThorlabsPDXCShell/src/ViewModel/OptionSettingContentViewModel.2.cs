@@ -716,10 +716,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // A joystick counts as attached only when the chain status has either mode flag set
             // and at least one knob is reported.
             IsMainConnectedWithJoyStick = (IsChainMode || IsSingleMode) && deviceCount > 0;
+            SyncDevicesInfo.JoyStickStatus.Clear();
             if (IsMainConnectedWithJoyStick)
             {
                 SyncDevicesInfo.JoystickKnobCount = deviceCount;
-                SyncDevicesInfo.JoyStickStatus.Clear();
 
                 string config = _pdxcDataService.GetJoystickConfig();
                 // The config is split on spaces and square brackets, and from entry 1 on each

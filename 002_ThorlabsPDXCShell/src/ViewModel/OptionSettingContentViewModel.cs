@@ -872,18 +872,18 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         }
 
         /// <summary>
-        /// Reads the main controller's joystick knob count and, when a joystick is attached in
-        /// chain or single mode, refills SyncDevicesInfo.JoyStickStatus from its config. It then
-        /// gives each connected device its knob index.
+        /// Reads the main controller's joystick knob count, empties SyncDevicesInfo.JoyStickStatus
+        /// and, when a joystick is attached in chain or single mode, refills it from its config. It
+        /// then gives each connected device its knob index.
         /// </summary>
         private void UpdateJoystickStatus(string s = "")
         {
             var joystickNum = _pdxcDataService.GetJoystickStatus(0);
             IsMainConnectedWithJoyStick = (IsChainMode || IsSingleMode) && joystickNum > 0;
+            SyncDevicesInfo.JoyStickStatus.Clear();
             if (IsMainConnectedWithJoyStick)
             {
                 SyncDevicesInfo.JoystickKnobCount = joystickNum;
-                SyncDevicesInfo.JoyStickStatus.Clear();
                 // The config string is split on spaces and brackets. Items 1 through joystickNum
                 // are read as device,knob pairs, and item 0 is skipped. A pair 2,1 is stored as
                 // the tuple (2, 1).
