@@ -130,6 +130,11 @@ namespace Thorlabs.PDXC.Shell.View
         }
         private void ColorStyleListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A selection cleared by a new ItemsSource (index -1) applies and saves nothing.
+            if ((sender as ListBox).SelectedIndex < 0)
+            {
+                return;
+            }
             // Selection index 0 (Dark) maps to theme colour style 1, and index 1 (Light) maps to
             // colour style 0.
             if ((sender as ListBox).SelectedIndex == 0)

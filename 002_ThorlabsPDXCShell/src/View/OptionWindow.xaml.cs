@@ -135,13 +135,18 @@ namespace Thorlabs.PDXC.Shell.View
         }
 
         /// <summary>
-        /// Index 0 (Dark) passes 1 to the active theme's colour-style setter, and any other index,
-        /// including -1, passes 0. For example, picking Light under Fluent calls
-        /// SetFluentColorStyle(0) and stores "Light". Only Material and Fluent change colours, but
-        /// the setting is saved in every case.
+        /// Index 0 (Dark) passes 1 to the active theme's colour-style setter, and index 1 (Light)
+        /// passes 0; a cleared selection (-1) changes nothing. For example, picking Light under
+        /// Fluent calls SetFluentColorStyle(0) and stores "Light". Only Material and Fluent change
+        /// colours, but the setting is saved for either pick.
         /// </summary>
         private void ColorStyleListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A selection cleared by a new ItemsSource (index -1) applies and saves nothing.
+            if ((sender as ListBox).SelectedIndex < 0)
+            {
+                return;
+            }
             if ((sender as ListBox).SelectedIndex == 0)
             {
                 if (AppearanceConfiguration.IsMaterialTheme())
