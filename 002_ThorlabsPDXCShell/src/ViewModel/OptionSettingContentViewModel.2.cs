@@ -432,13 +432,13 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                             {
                                 stagetype = StageType.PDX1A;
                             }
-                            else if (serialNumber.Contains("PDX1D"))
-                            {
-                                stagetype = StageType.PDX1D;
-                            }
                             else if (serialNumber.Contains("PDX1DV"))
                             {
                                 stagetype = StageType.PDX1DV;
+                            }
+                            else if (serialNumber.Contains("PDX1D"))
+                            {
+                                stagetype = StageType.PDX1D;
                             }
                             else if (serialNumber.Contains("PDXG1"))
                             {
@@ -490,6 +490,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     catch (Exception ex)
                     {
                         LogHelper.Error("OptionSetting_ConnectSelectedDevice:" + ex.Message);
+                        SyncDevicesInfo.IsIsolateTimer = false;
                         IsBusy = false;
                         if (currentDevice != null)
                         {
@@ -545,9 +546,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         GetDeviceValue();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    LogHelper.Error("OptionSetting_DaisyChainConnect:" + ex.Message);
                 }
                 finally
                 {
@@ -715,10 +716,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // A joystick counts as attached only when the chain status has either mode flag set
             // and at least one knob is reported.
             IsMainConnectedWithJoyStick = (IsChainMode || IsSingleMode) && deviceCount > 0;
+            SyncDevicesInfo.JoyStickStatus.Clear();
             if (IsMainConnectedWithJoyStick)
             {
                 SyncDevicesInfo.JoystickKnobCount = deviceCount;
-                SyncDevicesInfo.JoyStickStatus.Clear();
 
                 string config = _pdxcDataService.GetJoystickConfig();
                 // The config is split on spaces and square brackets, and from entry 1 on each
@@ -760,7 +761,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         {
             SyncDevicesInfo.IsIsolateTimer = true;
             if (ConnectedDeviceParas?.Count == 0 || !IsMainConnected)
+            {
+                SyncDevicesInfo.IsIsolateTimer = false;
                 return;
+            }
             try
             {
                 UpdateJoystickStatus();
@@ -799,8 +803,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 }));
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error("OptionSetting_GetDeviceValue:" + ex.Message);
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
         }
@@ -1019,8 +1024,16 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 RaisePropertyChanged("DevicesInfos");
 
             }
-            catch
+            catch (Exception ex)
             {
+                // A failed scan is logged, and the entries listed so far get their mode-change
+                // handler back.
+                LogHelper.Error("OptionSetting_UpdateDeviceInfos:" + ex.Message);
+                foreach (var dev in _DevicesInfos ?? Enumerable.Empty<PDXCInfos>())
+                {
+                    dev.DaisyChainChangeEvent -= DeviceInfos_DaisyChainChangeEvent;
+                    dev.DaisyChainChangeEvent += DeviceInfos_DaisyChainChangeEvent;
+                }
             }
         }
 
@@ -1062,6 +1075,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             catch
             {
                 //设置失败
+                _pdxcDataService.TryCloseDevice();
                 Telerik.Windows.Controls.RadWindow.Alert(new Telerik.Windows.Controls.DialogParameters()
                 {
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SetFail),

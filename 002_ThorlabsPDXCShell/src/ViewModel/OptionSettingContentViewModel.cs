@@ -587,9 +587,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     }
                     catch (Exception ex)
                     {
-                        // Any failure is logged, unchecks the slot again and shows the fail
-                        // message formatted with the stored device name.
+                        // Any failure is logged, lowers IsIsolateTimer again, unchecks the slot
+                        // and shows the fail message formatted with the stored device name.
                         LogHelper.Error($"OptionSetting_ConnectSelectedDevice:{ex.Message}");
+                        SyncDevicesInfo.IsIsolateTimer = false;
                         IsBusy = false;
                         if (currentDevice != null)
                         {
@@ -661,7 +662,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 SerialNumber = _currentSelectedDeviceInfo.SN
             };
             _pdxcEventAggregator.GetEvent<DaisyChainConnectEvent>().Publish(args);
-            // Runs after Publish returns; exceptions are swallowed, and the finally block always
+            // Runs after Publish returns; exceptions are logged, and the finally block always
             // clears IsBusy, whether or not the connect succeeded.
             Task.Factory.StartNew(() =>
             {
@@ -673,7 +674,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         GetDeviceValue();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    LogHelper.Error($"OptionSetting_DaisyChainConnect:{ex.Message}");
+                }
                 finally
                 {
                     IsBusy = false;
@@ -868,18 +872,18 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         }
 
         /// <summary>
-        /// Reads the main controller's joystick knob count and, when a joystick is attached in
-        /// chain or single mode, refills SyncDevicesInfo.JoyStickStatus from its config. It then
-        /// gives each connected device its knob index.
+        /// Reads the main controller's joystick knob count, empties SyncDevicesInfo.JoyStickStatus
+        /// and, when a joystick is attached in chain or single mode, refills it from its config. It
+        /// then gives each connected device its knob index.
         /// </summary>
         private void UpdateJoystickStatus(string s = "")
         {
             var joystickNum = _pdxcDataService.GetJoystickStatus(0);
             IsMainConnectedWithJoyStick = (IsChainMode || IsSingleMode) && joystickNum > 0;
+            SyncDevicesInfo.JoyStickStatus.Clear();
             if (IsMainConnectedWithJoyStick)
             {
                 SyncDevicesInfo.JoystickKnobCount = joystickNum;
-                SyncDevicesInfo.JoyStickStatus.Clear();
                 // The config string is split on spaces and brackets. Items 1 through joystickNum
                 // are read as device,knob pairs, and item 0 is skipped. A pair 2,1 is stored as
                 // the tuple (2, 1).
@@ -924,6 +928,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // Nothing is read when no device is connected or the main controller is down.
             if (ConnectedDeviceParas?.Count == 0 || !IsMainConnected)
             {
+                SyncDevicesInfo.IsIsolateTimer = false;
                 return;
             }
             try
@@ -960,8 +965,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() => { OnPropertyChanged(nameof(ConnectedDeviceParas)); }));
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.Error($"OptionSetting_GetDeviceValue:{ex.Message}");
                 SyncDevicesInfo.IsIsolateTimer = false;
             }
         }
@@ -1198,8 +1204,16 @@ namespace Thorlabs.PDXC.Shell.ViewModel
 
                 OnPropertyChanged(nameof(DevicesInfos));
             }
-            catch
+            catch (Exception ex)
             {
+                // A failed scan is logged, and the entries listed so far get their mode-change
+                // handler back.
+                LogHelper.Error($"OptionSetting_UpdateDeviceInfos:{ex.Message}");
+                foreach (var deviceInfo in _DevicesInfos ?? Enumerable.Empty<PDXCInfos>())
+                {
+                    deviceInfo.DaisyChainChangeEvent -= DeviceInfos_DaisyChainChangeEvent;
+                    deviceInfo.DaisyChainChangeEvent += DeviceInfos_DaisyChainChangeEvent;
+                }
                 return;
             }
         }
@@ -1243,8 +1257,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             }
             catch
             {
-                // Opening, parsing or writing can all land here; the alert is shown and the change
-                // is reported as failed.
+                // Opening, parsing or writing can all land here; the controller is closed, the
+                // alert is shown and the change is reported as failed.
+                _pdxcDataService.TryCloseDevice();
                 RadWindow.Alert(new DialogParameters
                 {
                     Content = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SetFail),
