@@ -10,7 +10,7 @@ using Xunit;
 
 namespace PDXC.Tests
 {
-    public class ShellMendTests
+    public class ShellConnectTests
     {
         /// <summary>
         /// A device whose plugin can refuse the connect and counts the SDK queries it answers.
