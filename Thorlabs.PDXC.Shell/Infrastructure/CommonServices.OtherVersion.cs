@@ -197,8 +197,7 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
 
         public DeviceDetail GetDeviceDetail(string serialNumber)
         {
-            var deviceDetail = deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
-            return deviceDetail;
+            return deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
         }
 
         /// <summary>

@@ -234,8 +234,7 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
             SelectedDeviceDetail.Plugin.GetDeviceSDK().InvokeQueryAction("GetSpeedStageType", out result);
             // The double is truncated to int. A result of 2.0 becomes StageType value 2, and the
             // cast does not check that the value is defined.
-            StageType stageType = (StageType)((int)result);
-            return stageType;
+            return (StageType)((int)result);
         }
 
         public string GetDaisyChainStatus(string serialNumber)

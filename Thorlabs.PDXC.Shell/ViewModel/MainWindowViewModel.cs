@@ -333,9 +333,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     // closed.
                     IsConnecting = false;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string message = ex.Message;
                     IsConnecting = false;
                     IsConnected = false;
                     PdxcEventAggregator.GetEvent<PDXCDisConnectedEvent>().Publish(null);

@@ -1224,8 +1224,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         /// </summary>
         private int GetModeValue(string mode)
         {
-            int modeValue1 = (int)Math.Log((int)(DaisyChainModeEnum)Enum.Parse(typeof(DaisyChainModeEnum), mode), 2);
-            return modeValue1;
+            return (int)Math.Log((int)(DaisyChainModeEnum)Enum.Parse(typeof(DaisyChainModeEnum), mode), 2);
         }
 
         /// <summary>
