@@ -6,7 +6,7 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
 {
     /// <summary>
     /// Sets the font and the dark or light colours of the Material and Fluent palettes. The
-    /// options window passes the style as its number (0 Light, 1 Dark).
+    /// style can also be passed as its number (0 Light, 1 Dark).
     /// </summary>
     public static class ApplicationTheme
     {

@@ -141,11 +141,11 @@ namespace Thorlabs.PDXC.Shell.View
             {
                 if (AppearanceConfiguration.IsMaterialTheme())
                 {
-                    ApplicationTheme.SetMaterialColorStyle(1);
+                    ApplicationTheme.SetMaterialColorStyle(ApplicationTheme.MaterialColorStyle.Dark);
                 }
                 else if (AppearanceConfiguration.IsFluentTheme())
                 {
-                    ApplicationTheme.SetFluentColorStyle(1);
+                    ApplicationTheme.SetFluentColorStyle(ApplicationTheme.FluentColorStyle.Dark);
                 }
                 if (Settings.Default.ColorStyle != DarkThemeName)
                 {
@@ -157,11 +157,11 @@ namespace Thorlabs.PDXC.Shell.View
             {
                 if (AppearanceConfiguration.IsMaterialTheme())
                 {
-                    ApplicationTheme.SetMaterialColorStyle(0);
+                    ApplicationTheme.SetMaterialColorStyle(ApplicationTheme.MaterialColorStyle.Light);
                 }
                 else if (AppearanceConfiguration.IsFluentTheme())
                 {
-                    ApplicationTheme.SetFluentColorStyle(0);
+                    ApplicationTheme.SetFluentColorStyle(ApplicationTheme.FluentColorStyle.Light);
                 }
                 if (Settings.Default.ColorStyle != LightThemeName)
                 {

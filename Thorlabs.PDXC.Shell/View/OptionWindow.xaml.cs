@@ -135,10 +135,10 @@ namespace Thorlabs.PDXC.Shell.View
         }
 
         /// <summary>
-        /// Index 0 (Dark) passes 1 to the active theme's colour-style setter, and index 1 (Light)
-        /// passes 0; a cleared selection (-1) changes nothing. For example, picking Light under
-        /// Fluent calls SetFluentColorStyle(0) and stores "Light". Only Material and Fluent change
-        /// colours, but the setting is saved for either pick.
+        /// Index 0 (Dark) passes Dark to the active theme's colour-style setter, and index 1 (Light)
+        /// passes Light; a cleared selection (-1) changes nothing. For example, picking Light under
+        /// Fluent calls SetFluentColorStyle(FluentColorStyle.Light) and stores "Light". Only
+        /// Material and Fluent change colours, but the setting is saved for either pick.
         /// </summary>
         private void ColorStyleListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -151,11 +151,11 @@ namespace Thorlabs.PDXC.Shell.View
             {
                 if (AppearanceConfiguration.IsMaterialTheme())
                 {
-                    Shell.Infrastructure.ApplicationTheme.SetMaterialColorStyle(1);
+                    Shell.Infrastructure.ApplicationTheme.SetMaterialColorStyle(Shell.Infrastructure.ApplicationTheme.MaterialColorStyle.Dark);
                 }
                 else if (AppearanceConfiguration.IsFluentTheme())
                 {
-                    Shell.Infrastructure.ApplicationTheme.SetFluentColorStyle(1);
+                    Shell.Infrastructure.ApplicationTheme.SetFluentColorStyle(Shell.Infrastructure.ApplicationTheme.FluentColorStyle.Dark);
                 }
 
                 if (Settings.Default.ColorStyle != DarkThemeName)
@@ -168,11 +168,11 @@ namespace Thorlabs.PDXC.Shell.View
             {
                 if (AppearanceConfiguration.IsMaterialTheme())
                 {
-                    Shell.Infrastructure.ApplicationTheme.SetMaterialColorStyle(0);
+                    Shell.Infrastructure.ApplicationTheme.SetMaterialColorStyle(Shell.Infrastructure.ApplicationTheme.MaterialColorStyle.Light);
                 }
                 else if (AppearanceConfiguration.IsFluentTheme())
                 {
-                    Shell.Infrastructure.ApplicationTheme.SetFluentColorStyle(0);
+                    Shell.Infrastructure.ApplicationTheme.SetFluentColorStyle(Shell.Infrastructure.ApplicationTheme.FluentColorStyle.Light);
                 }
                 if (Settings.Default.ColorStyle != LightThemeName)
                 {
