@@ -87,8 +87,8 @@ namespace Thorlabs.PDXC.Shell
             {
                 // For "Fluent" this gives
                 // "/Telerik.Windows.Themes.Fluent;component/Themes/System.Windows.xaml".
-                string themef = string.Format("/Telerik.Windows.Themes.{0};component/Themes/" + themeTelerikKey, themeName);
-                ResourceDictionary resourceDict = new ResourceDictionary { Source = new Uri(themef, UriKind.RelativeOrAbsolute) };
+                string themePath = string.Format("/Telerik.Windows.Themes.{0};component/Themes/" + themeTelerikKey, themeName);
+                ResourceDictionary resourceDict = new ResourceDictionary { Source = new Uri(themePath, UriKind.RelativeOrAbsolute) };
 
                 if (!Application.Current.Resources.MergedDictionaries.Contains(resourceDict))
                 {

@@ -74,40 +74,40 @@ namespace Thorlabs.PDXC.Shell.View
 
                     case "CPPSDK":
                         {
-                            var path2 = AppDomain.CurrentDomain.BaseDirectory + this.cppSDKFolder;
+                            var path = AppDomain.CurrentDomain.BaseDirectory + this.cppSDKFolder;
                             // When the SDK folder does not exist, Explorer opens the application
                             // base directory instead. The LabVIEW, Python and licence cases below
                             // use the same fallback.
-                            if (!Directory.Exists(path2))
+                            if (!Directory.Exists(path))
                             {
                                 Process.Start(AppDomain.CurrentDomain.BaseDirectory);
                                 break;
                             }
-                            Process.Start(path2);
+                            Process.Start(path);
                             break;
                         }
 
                     case "LabViewSDK":
                         {
-                            var path3 = AppDomain.CurrentDomain.BaseDirectory + this.labViewSDKFolder;
-                            if (!Directory.Exists(path3))
+                            var path = AppDomain.CurrentDomain.BaseDirectory + this.labViewSDKFolder;
+                            if (!Directory.Exists(path))
                             {
                                 Process.Start(AppDomain.CurrentDomain.BaseDirectory);
                                 break;
                             }
-                            Process.Start(path3);
+                            Process.Start(path);
                             break;
                         }
 
                     case "PythonSDK":
                         {
-                            var path4 = AppDomain.CurrentDomain.BaseDirectory + this.pythonSDKFolder;
-                            if (!Directory.Exists(path4))
+                            var path = AppDomain.CurrentDomain.BaseDirectory + this.pythonSDKFolder;
+                            if (!Directory.Exists(path))
                             {
                                 Process.Start(AppDomain.CurrentDomain.BaseDirectory);
                                 break;
                             }
-                            Process.Start(path4);
+                            Process.Start(path);
                             break;
                         }
 

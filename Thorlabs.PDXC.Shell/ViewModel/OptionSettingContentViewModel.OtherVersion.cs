@@ -971,11 +971,11 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         Port = colors[4],
                     };
                     // The device is opened only long enough to read its chain mode and is then
-                    // closed. If that read fails, h is set and the controller is left out of the
-                    // list.
+                    // closed. If that read fails, isErrorOccurOnGetDaisyChainStatus is set and the
+                    // controller is left out of the list.
                     if (_pdxcDataService.TryOpenDevice(device.SN) >= 0)
                     {
-                        bool h = false;
+                        bool isErrorOccurOnGetDaisyChainStatus = false;
                         DaisyChainModeEnum status = DaisyChainModeEnum.LocalConnectMode;
                         try
                         {
@@ -983,10 +983,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                         }
                         catch
                         {
-                            h = true;
+                            isErrorOccurOnGetDaisyChainStatus = true;
                         }
                         _pdxcDataService.TryCloseDevice();
-                        if (!h)
+                        if (!isErrorOccurOnGetDaisyChainStatus)
                         {
                             // The chain status is a single flag, and its base-2 logarithm gives
                             // the list item index. For example, a flag value of 4 gives item 2.

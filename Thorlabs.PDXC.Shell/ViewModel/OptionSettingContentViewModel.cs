@@ -808,10 +808,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             {
                 if (deviceModel.Index != 0)
                 {
-                    string destr = "Secondary" + deviceModel.Index;
-                    string delocstr = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SettingsFailTip0);
-                    ShellLocalizationKey descustomize = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), destr);
-                    ChainStatus = string.Format(delocstr, LocalizationService.GetInstance().GetLocalizationString(descustomize));
+                    string deviceName = "Secondary" + deviceModel.Index;
+                    string tip = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SettingsFailTip0);
+                    ShellLocalizationKey key = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), deviceName);
+                    ChainStatus = string.Format(tip, LocalizationService.GetInstance().GetLocalizationString(key));
                     // The device is looked up among connected devices only, and the rebuild that
                     // follows drops it from the connected list.
                     var currentDevice = ConnectedDeviceParas.FirstOrDefault(d => d.DeviceIndex == deviceModel.Index);
@@ -1062,9 +1062,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 case ShellLocalizationKey.SettingsFailTip0:
                 case ShellLocalizationKey.SettingsFailTip1:
                     {
-                        var locstr = LocalizationService.GetInstance().GetLocalizationString(statusKey);
-                        ShellLocalizationKey customize = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), _currentConnectDeviceName.Replace(" ", ""));
-                        ChainStatus = string.Format(locstr, LocalizationService.GetInstance().GetLocalizationString(customize));
+                        var tip = LocalizationService.GetInstance().GetLocalizationString(statusKey);
+                        ShellLocalizationKey key = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), _currentConnectDeviceName.Replace(" ", ""));
+                        ChainStatus = string.Format(tip, LocalizationService.GetInstance().GetLocalizationString(key));
                         break;
                     }
                 default:
