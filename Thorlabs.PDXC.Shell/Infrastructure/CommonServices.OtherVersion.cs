@@ -206,10 +206,10 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
         /// </summary>
         public StageType GetCurrentConnectStageType()
         {
-            double deviceStatus = 0;
+            double result = 0;
             SelectedDeviceDetail.Plugin.GetDeviceSDK();
-            SelectedDeviceDetail.Plugin.GetDeviceSDK().InvokeQueryAction("GetSpeedStageType", out deviceStatus);
-            return (StageType)(int)deviceStatus;
+            SelectedDeviceDetail.Plugin.GetDeviceSDK().InvokeQueryAction("GetSpeedStageType", out result);
+            return (StageType)(int)result;
         }
 
 

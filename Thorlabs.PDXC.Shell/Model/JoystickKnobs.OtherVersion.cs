@@ -11,13 +11,13 @@ namespace Thorlabs.PDXC.Shell.Model
     {
         public JoystickKnobs()
         {
-            var knobsServices = LocalizationService.GetInstance();
-            Add(knobsServices.GetLocalizationString(ShellLocalizationKey.None));
+            var localization = LocalizationService.GetInstance();
+            Add(localization.GetLocalizationString(ShellLocalizationKey.None));
             // For example, a JoystickKnobCount of 2 gives None, Knob 1, Knob 2. The count is read
             // only once, at construction.
             for (int i = 1; i <= SyncDevicesInfo.JoystickKnobCount; ++i)
             {
-                Add(knobsServices.GetLocalizationString(ShellLocalizationKey.Knob) + " " + i);
+                Add(localization.GetLocalizationString(ShellLocalizationKey.Knob) + " " + i);
             }
         }
     }

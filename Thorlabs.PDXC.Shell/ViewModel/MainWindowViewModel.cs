@@ -385,11 +385,11 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             if (_isSupportOpened == true)
                 return;
 
-            var uw = new SupportWindow();
-            uw.Owner = Application.Current.MainWindow;
-            uw.Show();
+            var suppw = new SupportWindow();
+            suppw.Owner = Application.Current.MainWindow;
+            suppw.Show();
             _isSupportOpened = true;
-            uw.Closed += Window_Closed;
+            suppw.Closed += Window_Closed;
         }
 
         private void Window_Closed(object sender, WindowClosedEventArgs e)
@@ -655,8 +655,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             // selected, so the others are "Secondary 1" through "Secondary 11" and "Secondary 0"
             // never appears. Each call replaces the shared collection.
             ObservableCollection<PDXCParas> devices = new ObservableCollection<PDXCParas>();
-            int maxIndex = 12;
-            for (int i = 0; i < maxIndex; i++)
+            int maxDeviceCount = 12;
+            for (int i = 0; i < maxDeviceCount; i++)
             {
                 PDXCParas para = new PDXCParas()
                 {

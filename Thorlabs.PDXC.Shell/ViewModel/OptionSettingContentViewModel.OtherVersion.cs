@@ -588,8 +588,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     var indexList = ConnectedDeviceParas.Select(a => { return a.DeviceIndex; }).ToList();
                     // The connected device indices are joined with commas; for example, devices 0,
                     // 2 and 5 give "0,2,5".
-                    string path = string.Join(",", indexList);
-                    _pdxcDataService.SetAllStore(path, 0);
+                    string idString = string.Join(",", indexList);
+                    _pdxcDataService.SetAllStore(idString, 0);
                 }
                 catch
                 {
@@ -963,12 +963,12 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                     // The description is split on '&', and fields 2 and 4 become the description
                     // and the port. A description with fewer than five fields throws here, and the
                     // outer catch ends the whole refresh.
-                    string[] colors = info.Split(new char[] { '&' });
+                    string[] usbinfo = info.Split(new char[] { '&' });
                     PDXCInfos device = new PDXCInfos
                     {
                         SN = ports[i],
-                        Description = colors[2],
-                        Port = colors[4],
+                        Description = usbinfo[2],
+                        Port = usbinfo[4],
                     };
                     // The device is opened only long enough to read its chain mode and is then
                     // closed. If that read fails, isErrorOccurOnGetDaisyChainStatus is set and the

@@ -126,15 +126,15 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             {         
                 if (File.Exists(outputPath))
                 {
-                    var sr = string.Empty;
+                    var text = string.Empty;
                     using (var reader = new StreamReader(outputPath, Encoding.Default))
                     {
-                        sr = reader.ReadToEnd();
+                        text = reader.ReadToEnd();
                     }
                     // An empty log file adds nothing to the text.
-                    if (string.IsNullOrEmpty(sr))
+                    if (string.IsNullOrEmpty(text))
                         return;
-                    LogMessage += sr;
+                    LogMessage += text;
                 }
             }
             catch(Exception)
