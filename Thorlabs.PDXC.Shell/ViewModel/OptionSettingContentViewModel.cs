@@ -858,8 +858,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 IsMainTypePDXG1 = SyncDevicesInfo.MainStageType == StageType.PDXG1
                     || SyncDevicesInfo.MainStageType == StageType.PDXG2 || SyncDevicesInfo.MainStageType == StageType.PDXG3;
             });
-            // The chain status of device 0 decides the modes: the Mode1 flag sets IsChainMode and
-            // the Mode0 flag sets IsSingleMode, and both feed the joystick check in
+            // The chain status of device 0 decides the modes: the Main flag sets IsChainMode and
+            // the StandAlone flag sets IsSingleMode, and both feed the joystick check in
             // UpdateJoystickStatus.
             var chainstatus = _pdxcDataService.GetDaisyChainStatus(0);
             IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Main);
@@ -1312,7 +1312,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 }
                 catch
                 {
-                    // If the chain status read fails, this message is shown and Mode0 is kept as
+                    // If the chain status read fails, this message is shown and StandAlone is kept as
                     // the status.
                     var showMessageTextBlock = new System.Windows.Controls.TextBlock()
                     {
