@@ -197,8 +197,7 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
 
         public DeviceDetail GetDeviceDetail(string serialNumber)
         {
-            var deviceDetail = deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
-            return deviceDetail;
+            return deviceDetails.FirstOrDefault(di => di.SerialNumber == serialNumber);
         }
 
         /// <summary>
@@ -207,10 +206,10 @@ namespace Thorlabs.PDXC.Shell.Infrastructure
         /// </summary>
         public StageType GetCurrentConnectStageType()
         {
-            double deviceStatus = 0;
+            double result = 0;
             SelectedDeviceDetail.Plugin.GetDeviceSDK();
-            SelectedDeviceDetail.Plugin.GetDeviceSDK().InvokeQueryAction("GetSpeedStageType", out deviceStatus);
-            return (StageType)(int)deviceStatus;
+            SelectedDeviceDetail.Plugin.GetDeviceSDK().InvokeQueryAction("GetSpeedStageType", out result);
+            return (StageType)(int)result;
         }
 
 

@@ -808,10 +808,10 @@ namespace Thorlabs.PDXC.Shell.ViewModel
             {
                 if (deviceModel.Index != 0)
                 {
-                    string destr = "Secondary" + deviceModel.Index;
-                    string delocstr = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SettingsFailTip0);
-                    ShellLocalizationKey descustomize = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), destr);
-                    ChainStatus = string.Format(delocstr, LocalizationService.GetInstance().GetLocalizationString(descustomize));
+                    string deviceName = "Secondary" + deviceModel.Index;
+                    string tip = LocalizationService.GetInstance().GetLocalizationString(ShellLocalizationKey.SettingsFailTip0);
+                    ShellLocalizationKey key = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), deviceName);
+                    ChainStatus = string.Format(tip, LocalizationService.GetInstance().GetLocalizationString(key));
                     // The device is looked up among connected devices only, and the rebuild that
                     // follows drops it from the connected list.
                     var currentDevice = ConnectedDeviceParas.FirstOrDefault(d => d.DeviceIndex == deviceModel.Index);
@@ -858,8 +858,8 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 IsMainTypePDXG1 = SyncDevicesInfo.MainStageType == StageType.PDXG1
                     || SyncDevicesInfo.MainStageType == StageType.PDXG2 || SyncDevicesInfo.MainStageType == StageType.PDXG3;
             });
-            // The chain status of device 0 decides the modes: the Mode1 flag sets IsChainMode and
-            // the Mode0 flag sets IsSingleMode, and both feed the joystick check in
+            // The chain status of device 0 decides the modes: the Main flag sets IsChainMode and
+            // the StandAlone flag sets IsSingleMode, and both feed the joystick check in
             // UpdateJoystickStatus.
             var chainstatus = _pdxcDataService.GetDaisyChainStatus(0);
             IsChainMode = chainstatus.HasFlag(DaisyChainModeEnum.Main);
@@ -1062,9 +1062,9 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 case ShellLocalizationKey.SettingsFailTip0:
                 case ShellLocalizationKey.SettingsFailTip1:
                     {
-                        var locstr = LocalizationService.GetInstance().GetLocalizationString(statusKey);
-                        ShellLocalizationKey customize = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), _currentConnectDeviceName.Replace(" ", ""));
-                        ChainStatus = string.Format(locstr, LocalizationService.GetInstance().GetLocalizationString(customize));
+                        var tip = LocalizationService.GetInstance().GetLocalizationString(statusKey);
+                        ShellLocalizationKey key = (ShellLocalizationKey)Enum.Parse(typeof(ShellLocalizationKey), _currentConnectDeviceName.Replace(" ", ""));
+                        ChainStatus = string.Format(tip, LocalizationService.GetInstance().GetLocalizationString(key));
                         break;
                     }
                 default:
@@ -1224,8 +1224,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         /// </summary>
         private int GetModeValue(string mode)
         {
-            int modeValue1 = (int)Math.Log((int)(DaisyChainModeEnum)Enum.Parse(typeof(DaisyChainModeEnum), mode), 2);
-            return modeValue1;
+            return (int)Math.Log((int)(DaisyChainModeEnum)Enum.Parse(typeof(DaisyChainModeEnum), mode), 2);
         }
 
         /// <summary>
@@ -1313,7 +1312,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
                 }
                 catch
                 {
-                    // If the chain status read fails, this message is shown and Mode0 is kept as
+                    // If the chain status read fails, this message is shown and StandAlone is kept as
                     // the status.
                     var showMessageTextBlock = new System.Windows.Controls.TextBlock()
                     {
