@@ -31,7 +31,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         private object _disconnectedLocker = new object();
 
         #region Fields
-        private PollingService _poolingService;
+        private PollingService _pollingService;
         private PluginControler _pluginController;
         private string _serialNumber;
 
@@ -413,13 +413,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         private void OnLoadProfile(bool finish)
         {
             // Polling is paused while a profile loads and resumed when the load finishes. Both
-            // handlers assume Connect has already created _poolingService.
-            _poolingService.Pause();
+            // handlers assume Connect has already created _pollingService.
+            _pollingService.Pause();
         }
 
         private void OnLoadProfileFinished(bool finish)
         {
-            _poolingService.Resume();
+            _pollingService.Resume();
         }
 
         #endregion
@@ -588,16 +588,16 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 // A new polling service is made on each successful connect; Disconnect detaches,
                 // stops and disposes the old one.
-                _poolingService = new PollingService();
-                _poolingService.PollingExecuteEvent += PoolingExecuteEvent;
-                _poolingService.Start();
+                _pollingService = new PollingService();
+                _pollingService.PollingExecuteEvent += OnPollingExecute;
+                _pollingService.Start();
                 _serialNumber = id;
             }
 
             return res;
         }
 
-        private void PoolingExecuteEvent(object sender, PollingExecuteEventArgs e)
+        private void OnPollingExecute(object sender, PollingExecuteEventArgs e)
         {
             try
             {
@@ -619,13 +619,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 // do not show alerts.
                 _manualDisConnected = true;
 
-                if (_poolingService != null)
+                if (_pollingService != null)
                 {
                     // The handler is detached before Stop so no broadcast runs against a closed
                     // device.
-                    _poolingService.PollingExecuteEvent -= PoolingExecuteEvent;
-                    _poolingService.Stop();
-                    _poolingService.Dispose();
+                    _pollingService.PollingExecuteEvent -= OnPollingExecute;
+                    _pollingService.Stop();
+                    _pollingService.Dispose();
                 }
                 
                 _pdxcDataService?.TryCloseDevice();
