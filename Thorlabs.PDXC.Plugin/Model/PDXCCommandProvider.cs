@@ -398,9 +398,9 @@ namespace Thorlabs.PDXC.Plugin.Model
             return Read(hdl, b, limit);
         }
 
-        public static int PDXCSet(int hdl, string b, int var)
+        public static int PDXCSet(int hdl, string b, int size)
         {
-            return Set(hdl, b, var);
+            return Set(hdl, b, size);
         }
 
         public static int PDXCSetTimeout(int hdl, int time)

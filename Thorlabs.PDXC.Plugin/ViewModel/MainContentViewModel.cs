@@ -167,49 +167,49 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                                     // nothing and no panel is added for this index.
                                     if (motorType == StageType.Unknown)
                                     {
-                                        string GetPDXCType = _pdxcDataService.GetSN2(index);
+                                        string sn2 = _pdxcDataService.GetSN2(index);
                                         // The order of these Contains checks matters: longer names
                                         // are tested before their prefixes, so "PDX1DV" must come
                                         // before "PDX1D" and "PDX1AV" before "PDX1A", or a DV/AV
                                         // stage would be taken as the plain model. Keep any new
                                         // model name ahead of every shorter name it contains.
-                                        if (GetPDXCType.Contains("PDXR"))
+                                        if (sn2.Contains("PDXR"))
                                         {
                                             motorType = StageType.PDXR1;
                                         }
-                                        else if (GetPDXCType.Contains("PDX2"))
+                                        else if (sn2.Contains("PDX2"))
                                         {
                                             motorType = StageType.PDX2;
                                         }
-                                        else if (GetPDXCType.Contains("PDX3"))
+                                        else if (sn2.Contains("PDX3"))
                                         {
                                             motorType = StageType.PDX3;
                                         }
-                                        else if (GetPDXCType.Contains("PDX4"))
+                                        else if (sn2.Contains("PDX4"))
                                         {
                                             motorType = StageType.PDX4;
                                         }
-                                        else if (GetPDXCType.Contains("PDXZ1"))
+                                        else if (sn2.Contains("PDXZ1"))
                                         {
                                             motorType = StageType.PDXZ1;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1DV"))
+                                        else if (sn2.Contains("PDX1DV"))
                                         {
                                             motorType = StageType.PDX1DV;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1AV"))
+                                        else if (sn2.Contains("PDX1AV"))
                                         {
                                             motorType = StageType.PDX1AV;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1D"))
+                                        else if (sn2.Contains("PDX1D"))
                                         {
                                             motorType = StageType.PDX1D;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1A"))
+                                        else if (sn2.Contains("PDX1A"))
                                         {
                                             motorType = StageType.PDX1A;
                                         }
-                                        else if (GetPDXCType.Contains("PDXG1"))
+                                        else if (sn2.Contains("PDXG1"))
                                         {
                                             motorType = StageType.PDXG1;
                                         }
@@ -476,47 +476,47 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 StageType motorType = (StageType)_pdxcDataService.GetSpeedStageType(0);
                 if (motorType == StageType.Unknown)
                 {
-                    string GetPDXCType = _pdxcDataService.GetSN2(0);
+                    string sn2 = _pdxcDataService.GetSN2(0);
                     // Same prefix rule as in DeviceSelected: "PDX1DV" and "PDX1AV" are tested
                     // before "PDX1D" and "PDX1A" so the longer name wins. The two copies of this
                     // chain must stay in step.
-                    if (GetPDXCType.Contains("PDXR"))
+                    if (sn2.Contains("PDXR"))
                     {
                         motorType = StageType.PDXR1;
                     }
-                    else if (GetPDXCType.Contains("PDX2"))
+                    else if (sn2.Contains("PDX2"))
                     {
                         motorType = StageType.PDX2;
                     }
-                    else if (GetPDXCType.Contains("PDX3"))
+                    else if (sn2.Contains("PDX3"))
                     {
                         motorType = StageType.PDX3;
                     }
-                    else if (GetPDXCType.Contains("PDX4"))
+                    else if (sn2.Contains("PDX4"))
                     {
                         motorType = StageType.PDX4;
                     }
-                    else if (GetPDXCType.Contains("PDXZ1"))
+                    else if (sn2.Contains("PDXZ1"))
                     {
                         motorType = StageType.PDXZ1;
                     }
-                    else if (GetPDXCType.Contains("PDX1DV"))
+                    else if (sn2.Contains("PDX1DV"))
                     {
                         motorType = StageType.PDX1DV;
                     }
-                    else if (GetPDXCType.Contains("PDX1AV"))
+                    else if (sn2.Contains("PDX1AV"))
                     {
                         motorType = StageType.PDX1AV;
                     }
-                    else if (GetPDXCType.Contains("PDX1D"))
+                    else if (sn2.Contains("PDX1D"))
                     {
                         motorType = StageType.PDX1D;
                     }
-                    else if (GetPDXCType.Contains("PDX1A"))
+                    else if (sn2.Contains("PDX1A"))
                     {
                         motorType = StageType.PDX1A;
                     }
-                    else if (GetPDXCType.Contains("PDXG1"))
+                    else if (sn2.Contains("PDXG1"))
                     {
                         motorType = StageType.PDXG1;
                     }

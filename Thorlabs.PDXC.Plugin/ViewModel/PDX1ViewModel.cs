@@ -1099,16 +1099,16 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             switch (type)
             {
                 case CommandType.Jog:
-                    int Isjog = isForward ? 1 : -1;
+                    int direction = isForward ? 1 : -1;
                     // Jog steps are scaled by JogStepMultiple into device counts. For example, a
                     // forward JogStep of 0.01 with a multiple of 100000 gives "M0:SPR=1000".
                     // Followers are scaled with this stage's multiple, not their own.
-                    command += string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, (JogStep * JogStepMultiple * Isjog));
+                    command += string.Format(CultureInfo.InvariantCulture, "M0:{0}={1}", basecmd, (JogStep * JogStepMultiple * direction));
                     foreach (var deviceinfo in SyncDevicesInfo.SyncDeviceInformation)
                     {
                         // Each follower is appended as "_S<MarkNo>:<cmd>=<value>". For example:
                         // "M0:POS=1.5_S1:POS=2\r".
-                        command += string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, (deviceinfo.JogStep * JogStepMultiple * Isjog));
+                        command += string.Format(CultureInfo.InvariantCulture, "_S{0}:{1}={2}", deviceinfo.MarkNo, basecmd, (deviceinfo.JogStep * JogStepMultiple * direction));
                     }
                     break;
                 case CommandType.Move:
@@ -1425,7 +1425,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         private void JogPDX(bool isForward)
         {
-            var Isjog = isForward ? 1 : -1;
+            var direction = isForward ? 1 : -1;
             int result;
             // Same split as Move: a main stage with followers jogs all stages with one chained
             // "SPR" command.
@@ -1438,7 +1438,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             }
             else
             {
-                result = _pdxcDataService.SetStepPulseAndResponse(JogStep * Isjog, MarkNo);
+                result = _pdxcDataService.SetStepPulseAndResponse(JogStep * direction, MarkNo);
             }
             if (result != 0)
             {

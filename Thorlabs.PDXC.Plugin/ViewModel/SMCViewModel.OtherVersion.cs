@@ -250,33 +250,33 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                     if (channel== SMCChannelModeEnum.Ch1)
                     {
-                        int openloopMode = 0;
+                        int channelIndex = 0;
                         if (SMCChannel1)
                         {
                             // The main-unit part is present only if this channel is ticked here.
                             // Without it the string starts with "_", which JogSMC strips.
-                            slavecmd += $@"M{0}:{basecmd}={SMCCh1StepSize}.{openloopMode}";
+                            slavecmd += $@"M{0}:{basecmd}={SMCCh1StepSize}.{channelIndex}";
                         }
                         foreach (var item in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (item.SMCChannel1)
                             {
-                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh1StepSize}.{openloopMode}";
+                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh1StepSize}.{channelIndex}";
                             }
                         }
                     }              
                     else
                     {
-                        int openloopMode = 1;
+                        int channelIndex = 1;
                         if (SMCChannel2)
                         {
-                            slavecmd += $@"M{0}:{basecmd}={SMCCh2StepSize}.{openloopMode}";
+                            slavecmd += $@"M{0}:{basecmd}={SMCCh2StepSize}.{channelIndex}";
                         }
                         foreach (var item in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (item.SMCChannel2)
                             {
-                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh2StepSize}.{openloopMode}";
+                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh2StepSize}.{channelIndex}";
                             }
                         }
                     }

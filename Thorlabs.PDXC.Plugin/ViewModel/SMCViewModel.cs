@@ -381,35 +381,35 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 case CommandType.Jog:
                     if (channel == SMCChannelModeEnum.Ch1)
                     {
-                        int loopmode = 0;
+                        int channelIndex = 0;
                         // If the main unit's channel is off, the string starts with the first
                         // synced unit's underscore, which JogSMC strips.
                         if (SMCChannel1)
                         {
-                            cmd = $"M0:{basecmd}={SMCCh1StepSize}.{loopmode}";
+                            cmd = $"M0:{basecmd}={SMCCh1StepSize}.{channelIndex}";
                         }
 
                         foreach (var info in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (info.SMCChannel1)
                             {
-                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh1StepSize}.{loopmode}";
+                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh1StepSize}.{channelIndex}";
                             }
                         }
                     }
                     else
                     {
-                        int loopmode = 1;
+                        int channelIndex = 1;
                         if (SMCChannel2)
                         {
-                            cmd = $"M0:{basecmd}={SMCCh2StepSize}.{loopmode}";
+                            cmd = $"M0:{basecmd}={SMCCh2StepSize}.{channelIndex}";
                         }
 
                         foreach (var info in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (info.SMCChannel2)
                             {
-                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh2StepSize}.{loopmode}";
+                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh2StepSize}.{channelIndex}";
                             }
                         }
                     }

@@ -283,17 +283,17 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 // Each MarkNo appears at most once in SyncDeviceInformation. Turning sync off
                 // removes the entry, and Remove(null) on the list is a no-op when there is none.
-                var sfd = SyncDevicesInfo.SyncDeviceInformation.FirstOrDefault(dv => dv.MarkNo == MarkNo);
+                var device = SyncDevicesInfo.SyncDeviceInformation.FirstOrDefault(dv => dv.MarkNo == MarkNo);
                 if (_isSyncToMain)
                 {
-                    if (sfd == null)
+                    if (device == null)
                     {
                         AddSyncDevicesInfo();
                     }
                 }
                 else
                 {
-                    SyncDevicesInfo.SyncDeviceInformation.Remove(sfd);
+                    SyncDevicesInfo.SyncDeviceInformation.Remove(device);
                 }
             }
         }
@@ -1088,8 +1088,8 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 // The folder is taken up to the last backslash of the chosen file and must grant
                 // write permission. Otherwise the save is reported as failure 1.
-                var file = saveFileDialog.FileName.Substring(0, saveFileDialog.FileName.LastIndexOf('\\'));
-                if (!HasWritePrivilege(file))
+                var savePath = saveFileDialog.FileName.Substring(0, saveFileDialog.FileName.LastIndexOf('\\'));
+                if (!HasWritePrivilege(savePath))
                 {
                     return 1;
                 }
