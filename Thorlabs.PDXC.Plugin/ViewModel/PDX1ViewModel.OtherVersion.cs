@@ -765,7 +765,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     // A successful read resets the failure counter so the next failure will raise
                     // again.
                     emptyCount = 0;
-                    IsHomed = Convert.ToBoolean(info.IsHome);
+                    IsHomed = info.IsHome;
                     var openLoop = Convert.ToBoolean(info.LP);
 
                     if (IsOpenLoop != openLoop)
@@ -1402,7 +1402,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             // The homed state is read back only in closed loop.
             if (!IsOpenLoop && _pdxcDataService.GetDeviceInfo(out info, MarkNo) >= 0)
             {
-                IsHomed = Convert.ToBoolean(info.IsHome);
+                IsHomed = info.IsHome;
             }
 
             // The trigger command is sent again after the loop mode changes.

@@ -1002,7 +1002,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 if (flag >= 0)
                 {
                     emptyCount = 0;
-                    IsHomed = Convert.ToBoolean(currentDevicePara.IsHome);
+                    IsHomed = currentDevicePara.IsHome;
                     var isOpenLoop = Convert.ToBoolean(currentDevicePara.LP);
                     // Countdown that protects a loop-mode change made by the user. ChooseLoop sets
                     // it to 5. Each poll where the device still reports the other mode lowers it
@@ -1134,7 +1134,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             // Adds a snapshot of the current values. UpdateSyncParas keeps it current afterwards.
             SyncDevicesInfo.SyncDeviceInformation.Add(new SyncDevice()
             {
-                MarkNo = (int)MarkNo,
+                MarkNo = MarkNo,
                 SetPosition = SetPosition,
                 SetSpeed = SetSpeed,
                 JogStep = JogStep
