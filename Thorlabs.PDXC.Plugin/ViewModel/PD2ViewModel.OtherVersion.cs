@@ -271,9 +271,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         protected override DeviceProfileModel Deserialize(string json)
         {
-            var profile = JsonConvert.DeserializeObject<PD2DeviceProfileModel>(json);
-
-            return profile;
+            return JsonConvert.DeserializeObject<PD2DeviceProfileModel>(json);
         }
 
         protected override void UpdateParasAfterLoaded(DeviceProfileModel profile)

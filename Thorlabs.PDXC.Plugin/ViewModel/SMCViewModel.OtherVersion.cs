@@ -343,8 +343,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 BackwardAmplitude = _pdxcDataService.Get_BackwardAmplitude(MarkNo),
             };
 
-            string json = JsonConvert.SerializeObject(deviceProfileModel);
-            return json;
+            return JsonConvert.SerializeObject(deviceProfileModel);
         }
 
         protected override DeviceProfileModel Deserialize(string json)

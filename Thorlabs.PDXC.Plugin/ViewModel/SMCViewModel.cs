@@ -217,8 +217,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         /// </summary>
         protected override DeviceProfileModel Deserialize(string json)
         {
-            var profileModel = JsonConvert.DeserializeObject<SMCDeviceProfileModel>(json);
-            return profileModel;
+            return JsonConvert.DeserializeObject<SMCDeviceProfileModel>(json);
         }
 
         protected override void UpdateParasAfterLoaded(DeviceProfileModel profile)

@@ -1174,7 +1174,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     var basecmd = "ETM";
                     var data = GetDaisychainCommand(basecmd, cmd, CommandType.Trigger);
 
-                    int result = _pdxcDataService.Set(data);
+                    _pdxcDataService.Set(data);
                 }
                 else if(!string.IsNullOrEmpty(cmd))
                 {
