@@ -387,7 +387,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
             // Every shown unit is stored, including those in DisableDeviceIndex, unlike
             // AllDeviceHome. The list is comma-joined, e.g. panels 0, 1 and 3 give "0,1,3".
-            _pdxcDataService.SetAllStore(idxStr, 1); ;
+            _pdxcDataService.SetAllStore(idxStr, 1);
 
             _eventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Publish(true);
         }

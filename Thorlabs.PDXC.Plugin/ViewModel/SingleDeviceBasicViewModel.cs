@@ -771,7 +771,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 var tempCurrentDirectory = ThorlabsProduct.PersonalizationConfig.AppSettings.Settings["currentDirectory"].Value;
                 // Falls back to the Documents folder when the stored folder is missing or not
                 // writable.
-                currentDirectory = HasWritePrivilege(tempCurrentDirectory) ? tempCurrentDirectory : Environment.GetFolderPath(Environment.SpecialFolder.Personal); ;
+                currentDirectory = HasWritePrivilege(tempCurrentDirectory) ? tempCurrentDirectory : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
             else
             {
@@ -1131,7 +1131,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
             // Going through the setter keeps DisableDeviceIndex and Home All in step with the
             // device's stored state.
-            IsDisabled = (_pdxcDataService.GetDisabled(MarkNo) == 1) ? true : false;
+            IsDisabled = _pdxcDataService.GetDisabled(MarkNo) == 1;
 
         }
 
