@@ -1395,7 +1395,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 UpdateSyncEnable();
             }
-            var mode = IsOpenLoop ? 1 : 0;
+            var mode = IsOpenLoop ? (int)PDXCDataService.LoopMode.OpenLoop : (int)PDXCDataService.LoopMode.CloseLoop;
             _pdxcDataService.SetOpenLoop(mode, MarkNo);
 
             CurrentDevicePara info;

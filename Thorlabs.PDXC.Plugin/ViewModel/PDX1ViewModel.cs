@@ -1507,7 +1507,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 UpdateSyncEnable();
             }
-            var status = IsOpenLoop == true ? 1 : 0;
+            var status = IsOpenLoop == true ? (int)PDXCDataService.LoopMode.OpenLoop : (int)PDXCDataService.LoopMode.CloseLoop;
             _pdxcDataService.SetOpenLoop(status, MarkNo);
             CurrentDevicePara currentDevicePara;
             // The homed state is refreshed only in closed loop.

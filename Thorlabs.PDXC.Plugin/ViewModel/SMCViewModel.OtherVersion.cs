@@ -250,7 +250,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                     if (channel== SMCChannelModeEnum.Ch1)
                     {
-                        int channelIndex = 0;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch1;
                         if (SMCChannel1)
                         {
                             // The main-unit part is present only if this channel is ticked here.
@@ -267,7 +267,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     }              
                     else
                     {
-                        int channelIndex = 1;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch2;
                         if (SMCChannel2)
                         {
                             slavecmd += $@"M{0}:{basecmd}={SMCCh2StepSize}.{channelIndex}";
@@ -414,11 +414,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, 0,MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1,MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, 0, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, MarkNo);
                     }
                 }
 
@@ -426,11 +426,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, 1, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, 1, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, MarkNo);
                     }
                 }
             }

@@ -380,7 +380,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 case CommandType.Jog:
                     if (channel == SMCChannelModeEnum.Ch1)
                     {
-                        int channelIndex = 0;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch1;
                         // If the main unit's channel is off, the string starts with the first
                         // synced unit's underscore, which JogSMC strips.
                         if (SMCChannel1)
@@ -398,7 +398,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     }
                     else
                     {
-                        int channelIndex = 1;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch2;
                         if (SMCChannel2)
                         {
                             cmd = $"M0:{basecmd}={SMCCh2StepSize}.{channelIndex}";
@@ -496,11 +496,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, 0, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, 0, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, this.MarkNo);
                     }
                 }
 
@@ -508,11 +508,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, 1, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, this.MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, 1, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, this.MarkNo);
                     }
                 }
             }
