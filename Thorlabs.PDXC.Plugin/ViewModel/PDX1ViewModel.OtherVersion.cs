@@ -1347,7 +1347,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         private void HandleSyncJogError(DeviceErrorMessage err)
         {
-            if (err == DeviceErrorMessage.ERRORNONE)
+            if (err == DeviceErrorMessage.NONE)
             {
                 StatusType = DeviceStatus.NORMAL;
                 this.ErrorMessage = PluginLocalziationKey.Empty;

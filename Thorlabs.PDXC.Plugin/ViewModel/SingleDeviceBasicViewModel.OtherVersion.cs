@@ -734,7 +734,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         {
             var errmsg = DeviceErrorMessageHelper.GetErrorMessage(err);
 
-            if (errmsg != PluginLocalziationKey.None)
+            if (errmsg != PluginLocalziationKey.Empty)
             {
                 ErrorMessage = errmsg;
             }
@@ -775,7 +775,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
             ErrorMessage = errmsg;
 
-            if (ErrorMessage == PluginLocalziationKey.None)
+            if (ErrorMessage == PluginLocalziationKey.Empty)
             {
                 return;
             }
