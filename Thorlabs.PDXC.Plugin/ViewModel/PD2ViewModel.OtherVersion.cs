@@ -43,7 +43,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 // The isolate flag is raised for the device write and cleared whether or not the
                 // write succeeds.
-                SyncDevicesInfo.IsIsolateTimer = true;//main change
+                SyncDevicesInfo.IsIsolateTimer = true;
 
                 // The backing field changes only when the device returns 0; otherwise the bound
                 // view keeps the previous step.
@@ -70,7 +70,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     return;
                 }
 
-                SyncDevicesInfo.IsIsolateTimer = true;//main change
+                SyncDevicesInfo.IsIsolateTimer = true;
 
                 if (_pdxcDataService.SetOpenLoopFrequency3(value, MarkNo) == 0)
                 {
@@ -203,7 +203,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         public override void OnJog(bool isForward)
         {
-            SyncDevicesInfo.IsIsolateTimer = true;//main change
+            SyncDevicesInfo.IsIsolateTimer = true;
             IsJogging = true;
 
             // The jog runs off the UI thread, and IsJogging and the isolate flag stay set until
@@ -218,7 +218,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     LogHelper.Error(string.Format("{0} execute failed,error info is {1}", "Jog", ex.Message));
                 }
-                SyncDevicesInfo.IsIsolateTimer = false;//main change
+                SyncDevicesInfo.IsIsolateTimer = false;
                 IsJogging = false;
 
             });

@@ -439,7 +439,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         /// <summary>
         /// Execute Enable Command 
-        /// Add for issue Hradware check sheet #41
         /// </summary>
         public ICommand EnableCommand
         {
@@ -873,7 +872,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                         IsOffline = true;
                     }
 
-                    //Modify for issue #52 Hardware check sheet
                     _pdxcEventAggregator.GetEvent<SingleDeviceDisConnectedEvent>().
                         Publish(new BaseDeviceModel { Index = MarkNo });
 
@@ -963,7 +961,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         private void UpdateSyncEnableState(UpdateSyncEnableStateArgs eve)
         {
-            //PDXC event issue.
             //DeviceConnected occured
             if (MarkNo == 0)
             {
@@ -1201,10 +1198,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             return JsonConvert.DeserializeObject<DeviceProfileModel>(json);
         }
 
-        /// <summary>
-        /// UMS20.2-4374 The daisy chain status was not shown correctly in PDXC software
-        /// </summary>
-        /// <param name="profile"></param>
         protected virtual void UpdateParasAfterLoaded(DeviceProfileModel profile)
         {
             // The loaded bit position is passed on unchanged, so SetDaisyChain receives the
@@ -1301,7 +1294,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         {
             if (_pdxcEventAggregator != null)
             {
-                //Add for issue Hardware check sheet #45
                 _pdxcEventAggregator.GetEvent<PollingBroadcastEvent>().
                     Subscribe(GetDeviceValue);
 
@@ -1309,7 +1301,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 _pdxcEventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Subscribe(UpdateStoreStatus);
 
-                //Doing new Design.
                 _pdxcEventAggregator.GetEvent<UpdateSyncEnableState>().Subscribe(UpdateSyncEnableState);
 
 
@@ -1330,7 +1321,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
             if (_pdxcEventAggregator != null)
             {
-                //Add for issue Hardware check sheet #45
                 _pdxcEventAggregator.GetEvent<PollingBroadcastEvent>().
                     Unsubscribe(GetDeviceValue);
 
@@ -1338,7 +1328,6 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 _pdxcEventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Unsubscribe(UpdateStoreStatus);
 
-                //Doing new Design.
                 _pdxcEventAggregator.GetEvent<UpdateSyncEnableState>().Unsubscribe(UpdateSyncEnableState);
 
                 _pdxcEventAggregator.GetEvent<SingleDeviceDisConnectedEvent>().Unsubscribe(OnSingleDeviceDisconnected);
