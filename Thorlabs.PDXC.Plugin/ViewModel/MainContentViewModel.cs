@@ -31,7 +31,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         private object _disconnectedLocker = new object();
 
         #region Fields
-        private PollingService _poolingService;
+        private PollingService _pollingService;
         private PluginControler _pluginController;
         private string _serialNumber;
 
@@ -167,49 +167,49 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                                     // nothing and no panel is added for this index.
                                     if (motorType == StageType.Unknown)
                                     {
-                                        string GetPDXCType = _pdxcDataService.GetSN2(index);
+                                        string sn2 = _pdxcDataService.GetSN2(index);
                                         // The order of these Contains checks matters: longer names
                                         // are tested before their prefixes, so "PDX1DV" must come
                                         // before "PDX1D" and "PDX1AV" before "PDX1A", or a DV/AV
                                         // stage would be taken as the plain model. Keep any new
                                         // model name ahead of every shorter name it contains.
-                                        if (GetPDXCType.Contains("PDXR"))
+                                        if (sn2.Contains("PDXR"))
                                         {
                                             motorType = StageType.PDXR1;
                                         }
-                                        else if (GetPDXCType.Contains("PDX2"))
+                                        else if (sn2.Contains("PDX2"))
                                         {
                                             motorType = StageType.PDX2;
                                         }
-                                        else if (GetPDXCType.Contains("PDX3"))
+                                        else if (sn2.Contains("PDX3"))
                                         {
                                             motorType = StageType.PDX3;
                                         }
-                                        else if (GetPDXCType.Contains("PDX4"))
+                                        else if (sn2.Contains("PDX4"))
                                         {
                                             motorType = StageType.PDX4;
                                         }
-                                        else if (GetPDXCType.Contains("PDXZ1"))
+                                        else if (sn2.Contains("PDXZ1"))
                                         {
                                             motorType = StageType.PDXZ1;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1DV"))
+                                        else if (sn2.Contains("PDX1DV"))
                                         {
                                             motorType = StageType.PDX1DV;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1AV"))
+                                        else if (sn2.Contains("PDX1AV"))
                                         {
                                             motorType = StageType.PDX1AV;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1D"))
+                                        else if (sn2.Contains("PDX1D"))
                                         {
                                             motorType = StageType.PDX1D;
                                         }
-                                        else if (GetPDXCType.Contains("PDX1A"))
+                                        else if (sn2.Contains("PDX1A"))
                                         {
                                             motorType = StageType.PDX1A;
                                         }
-                                        else if (GetPDXCType.Contains("PDXG1"))
+                                        else if (sn2.Contains("PDXG1"))
                                         {
                                             motorType = StageType.PDXG1;
                                         }
@@ -387,7 +387,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
             // Every shown unit is stored, including those in DisableDeviceIndex, unlike
             // AllDeviceHome. The list is comma-joined, e.g. panels 0, 1 and 3 give "0,1,3".
-            _pdxcDataService.SetAllStore(idxStr, 1); ;
+            _pdxcDataService.SetAllStore(idxStr, 1);
 
             _eventAggregator.GetEvent<AllDeviceStoreDoneEvent>().Publish(true);
         }
@@ -413,13 +413,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         private void OnLoadProfile(bool finish)
         {
             // Polling is paused while a profile loads and resumed when the load finishes. Both
-            // handlers assume Connect has already created _poolingService.
-            _poolingService.Pause();
+            // handlers assume Connect has already created _pollingService.
+            _pollingService.Pause();
         }
 
         private void OnLoadProfileFinished(bool finish)
         {
-            _poolingService.Resume();
+            _pollingService.Resume();
         }
 
         #endregion
@@ -476,47 +476,47 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 StageType motorType = (StageType)_pdxcDataService.GetSpeedStageType(0);
                 if (motorType == StageType.Unknown)
                 {
-                    string GetPDXCType = _pdxcDataService.GetSN2(0);
+                    string sn2 = _pdxcDataService.GetSN2(0);
                     // Same prefix rule as in DeviceSelected: "PDX1DV" and "PDX1AV" are tested
                     // before "PDX1D" and "PDX1A" so the longer name wins. The two copies of this
                     // chain must stay in step.
-                    if (GetPDXCType.Contains("PDXR"))
+                    if (sn2.Contains("PDXR"))
                     {
                         motorType = StageType.PDXR1;
                     }
-                    else if (GetPDXCType.Contains("PDX2"))
+                    else if (sn2.Contains("PDX2"))
                     {
                         motorType = StageType.PDX2;
                     }
-                    else if (GetPDXCType.Contains("PDX3"))
+                    else if (sn2.Contains("PDX3"))
                     {
                         motorType = StageType.PDX3;
                     }
-                    else if (GetPDXCType.Contains("PDX4"))
+                    else if (sn2.Contains("PDX4"))
                     {
                         motorType = StageType.PDX4;
                     }
-                    else if (GetPDXCType.Contains("PDXZ1"))
+                    else if (sn2.Contains("PDXZ1"))
                     {
                         motorType = StageType.PDXZ1;
                     }
-                    else if (GetPDXCType.Contains("PDX1DV"))
+                    else if (sn2.Contains("PDX1DV"))
                     {
                         motorType = StageType.PDX1DV;
                     }
-                    else if (GetPDXCType.Contains("PDX1AV"))
+                    else if (sn2.Contains("PDX1AV"))
                     {
                         motorType = StageType.PDX1AV;
                     }
-                    else if (GetPDXCType.Contains("PDX1D"))
+                    else if (sn2.Contains("PDX1D"))
                     {
                         motorType = StageType.PDX1D;
                     }
-                    else if (GetPDXCType.Contains("PDX1A"))
+                    else if (sn2.Contains("PDX1A"))
                     {
                         motorType = StageType.PDX1A;
                     }
-                    else if (GetPDXCType.Contains("PDXG1"))
+                    else if (sn2.Contains("PDXG1"))
                     {
                         motorType = StageType.PDXG1;
                     }
@@ -588,16 +588,16 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                 // A new polling service is made on each successful connect; Disconnect detaches,
                 // stops and disposes the old one.
-                _poolingService = new PollingService();
-                _poolingService.PollingExecuteEvent += PoolingExecuteEvent;
-                _poolingService.Start();
+                _pollingService = new PollingService();
+                _pollingService.PollingExecuteEvent += OnPollingExecute;
+                _pollingService.Start();
                 _serialNumber = id;
             }
 
             return res;
         }
 
-        private void PoolingExecuteEvent(object sender, PollingExecuteEventArgs e)
+        private void OnPollingExecute(object sender, PollingExecuteEventArgs e)
         {
             try
             {
@@ -619,13 +619,13 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 // do not show alerts.
                 _manualDisConnected = true;
 
-                if (_poolingService != null)
+                if (_pollingService != null)
                 {
                     // The handler is detached before Stop so no broadcast runs against a closed
                     // device.
-                    _poolingService.PollingExecuteEvent -= PoolingExecuteEvent;
-                    _poolingService.Stop();
-                    _poolingService.Dispose();
+                    _pollingService.PollingExecuteEvent -= OnPollingExecute;
+                    _pollingService.Stop();
+                    _pollingService.Dispose();
                 }
                 
                 _pdxcDataService?.TryCloseDevice();

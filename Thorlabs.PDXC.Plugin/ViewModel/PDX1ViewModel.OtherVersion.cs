@@ -765,7 +765,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                     // A successful read resets the failure counter so the next failure will raise
                     // again.
                     emptyCount = 0;
-                    IsHomed = Convert.ToBoolean(info.IsHome);
+                    IsHomed = info.IsHome;
                     var openLoop = Convert.ToBoolean(info.LP);
 
                     if (IsOpenLoop != openLoop)
@@ -1347,7 +1347,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
         private void HandleSyncJogError(DeviceErrorMessage err)
         {
-            if (err == DeviceErrorMessage.ERRORNONE)
+            if (err == DeviceErrorMessage.NONE)
             {
                 StatusType = DeviceStatus.NORMAL;
                 this.ErrorMessage = PluginLocalziationKey.Empty;
@@ -1395,14 +1395,14 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             {
                 UpdateSyncEnable();
             }
-            var mode = IsOpenLoop ? 1 : 0;
+            var mode = IsOpenLoop ? (int)PDXCDataService.LoopMode.OpenLoop : (int)PDXCDataService.LoopMode.CloseLoop;
             _pdxcDataService.SetOpenLoop(mode, MarkNo);
 
             CurrentDevicePara info;
             // The homed state is read back only in closed loop.
             if (!IsOpenLoop && _pdxcDataService.GetDeviceInfo(out info, MarkNo) >= 0)
             {
-                IsHomed = Convert.ToBoolean(info.IsHome);
+                IsHomed = info.IsHome;
             }
 
             // The trigger command is sent again after the loop mode changes.

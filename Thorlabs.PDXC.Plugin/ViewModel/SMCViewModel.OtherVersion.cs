@@ -250,33 +250,33 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
 
                     if (channel== SMCChannelModeEnum.Ch1)
                     {
-                        int openloopMode = 0;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch1;
                         if (SMCChannel1)
                         {
                             // The main-unit part is present only if this channel is ticked here.
                             // Without it the string starts with "_", which JogSMC strips.
-                            slavecmd += $@"M{0}:{basecmd}={SMCCh1StepSize}.{openloopMode}";
+                            slavecmd += $@"M{0}:{basecmd}={SMCCh1StepSize}.{channelIndex}";
                         }
                         foreach (var item in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (item.SMCChannel1)
                             {
-                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh1StepSize}.{openloopMode}";
+                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh1StepSize}.{channelIndex}";
                             }
                         }
                     }              
                     else
                     {
-                        int openloopMode = 1;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch2;
                         if (SMCChannel2)
                         {
-                            slavecmd += $@"M{0}:{basecmd}={SMCCh2StepSize}.{openloopMode}";
+                            slavecmd += $@"M{0}:{basecmd}={SMCCh2StepSize}.{channelIndex}";
                         }
                         foreach (var item in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (item.SMCChannel2)
                             {
-                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh2StepSize}.{openloopMode}";
+                                slavecmd += $@"_S{item.MarkNo}:{basecmd}={item.SMCCh2StepSize}.{channelIndex}";
                             }
                         }
                     }
@@ -343,8 +343,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 BackwardAmplitude = _pdxcDataService.Get_BackwardAmplitude(MarkNo),
             };
 
-            string json = JsonConvert.SerializeObject(deviceProfileModel);
-            return json;
+            return JsonConvert.SerializeObject(deviceProfileModel);
         }
 
         protected override DeviceProfileModel Deserialize(string json)
@@ -415,11 +414,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, 0,MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1,MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, 0, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, MarkNo);
                     }
                 }
 
@@ -427,11 +426,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, 1, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, 1, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, MarkNo);
                     }
                 }
             }

@@ -217,8 +217,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
         /// </summary>
         protected override DeviceProfileModel Deserialize(string json)
         {
-            var profileModel = JsonConvert.DeserializeObject<SMCDeviceProfileModel>(json);
-            return profileModel;
+            return JsonConvert.DeserializeObject<SMCDeviceProfileModel>(json);
         }
 
         protected override void UpdateParasAfterLoaded(DeviceProfileModel profile)
@@ -381,35 +380,35 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 case CommandType.Jog:
                     if (channel == SMCChannelModeEnum.Ch1)
                     {
-                        int loopmode = 0;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch1;
                         // If the main unit's channel is off, the string starts with the first
                         // synced unit's underscore, which JogSMC strips.
                         if (SMCChannel1)
                         {
-                            cmd = $"M0:{basecmd}={SMCCh1StepSize}.{loopmode}";
+                            cmd = $"M0:{basecmd}={SMCCh1StepSize}.{channelIndex}";
                         }
 
                         foreach (var info in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (info.SMCChannel1)
                             {
-                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh1StepSize}.{loopmode}";
+                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh1StepSize}.{channelIndex}";
                             }
                         }
                     }
                     else
                     {
-                        int loopmode = 1;
+                        int channelIndex = (int)SMCChannelModeEnum.Ch2;
                         if (SMCChannel2)
                         {
-                            cmd = $"M0:{basecmd}={SMCCh2StepSize}.{loopmode}";
+                            cmd = $"M0:{basecmd}={SMCCh2StepSize}.{channelIndex}";
                         }
 
                         foreach (var info in SyncDevicesInfo.SyncDeviceInformation)
                         {
                             if (info.SMCChannel2)
                             {
-                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh2StepSize}.{loopmode}";
+                                cmd += $"_S{info.MarkNo}:{basecmd}={info.SMCCh2StepSize}.{channelIndex}";
                             }
                         }
                     }
@@ -497,11 +496,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, 0, MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, 0, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh1StepSize, (int)SMCChannelModeEnum.Ch1, this.MarkNo);
                     }
                 }
 
@@ -509,11 +508,11 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
                 {
                     if (isForward)
                     {
-                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, 1, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveForward(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, this.MarkNo);
                     }
                     else
                     {
-                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, 1, this.MarkNo);
+                        _pdxcDataService.SetOpenLoopMoveBack(SMCCh2StepSize, (int)SMCChannelModeEnum.Ch2, this.MarkNo);
                     }
                 }
             }
