@@ -73,7 +73,7 @@ namespace Thorlabs.PDXC.Plugin.ViewModel
             }
         }
 
-        //position stage //11/12: add StageSN StageIN in INI;PDX1 includes these two but smc's value is always empty
+        //position stage: StageSN and StageIN are in the INI; PDX1 includes these two but smc's value is always empty
         public string StageSN
         {
             get => _stageSN;
