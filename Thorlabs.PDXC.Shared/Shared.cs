@@ -110,15 +110,18 @@ namespace Thorlabs.PDXC.Shared.Helper
     {
         private static readonly object locker = new object();
 
+        public static string LogPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "Thorlabs", "PDXC", ThorlabsProduct.ProductName + "-" + ThorlabsProduct.SerialNo + ".txt");
+
         public static void Error(string message)
         {
             lock (locker)
             {
                 try
                 {
-                    string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Thorlabs", "PDXC");
-                    Directory.CreateDirectory(folder);
-                    File.AppendAllText(Path.Combine(folder, ThorlabsProduct.ProductName + "-" + ThorlabsProduct.SerialNo + ".txt"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} ERROR {message}{Environment.NewLine}");
+                    string path = LogPath;
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    File.AppendAllText(path, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} ERROR {message}{Environment.NewLine}");
                 }
                 catch (IOException)
                 {

@@ -6,6 +6,7 @@ using Prism.Mvvm;
 
 using Thorlabs.PDXC.Plugin.Model;
 using Thorlabs.PDXC.Shared;
+using Thorlabs.PDXC.Shared.Helper;
 using Microsoft.Practices.ServiceLocation;
 
 using Microsoft.Win32;
@@ -140,8 +141,7 @@ namespace Thorlabs.PDXC.Shell.ViewModel
         private void LoadLogContent()
         {
             // Resolves to LocalApplicationData\Thorlabs\PDXC\<ProductName>-<SerialNo>.txt.
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Thorlabs", "PDXC", ThorlabsProduct.ProductName + "-" + ThorlabsProduct.SerialNo + ".txt");
+            string path = LogHelper.LogPath;
             try
             {
                 if (File.Exists(path))
